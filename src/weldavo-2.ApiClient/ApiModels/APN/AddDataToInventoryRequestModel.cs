@@ -1,0 +1,13 @@
+namespace galnotix.ApiClient.ApiModels
+{
+    public class AddDataToInventoryRequestModel
+    {
+        public Item[] items { get; set; }
+        public class Item
+        {
+            public string type { get; set; }
+            public string data { get; set; }
+            public long naklDataId { get; set; }
+        }
+    }
+}

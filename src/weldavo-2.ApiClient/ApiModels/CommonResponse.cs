@@ -1,0 +1,8 @@
+namespace galnotix.ApiClient.ApiModels
+{
+    public class CommonResponse
+    {
+        public string status { get; set; }
+    }
+
+}
