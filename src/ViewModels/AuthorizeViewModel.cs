@@ -10,8 +10,6 @@ using galnotix.Models;
 using System.Text.Json;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using UraniumUI.Dialogs;
-using Xamarin.Android.Net;
 using Microsoft.Maui.Networking;
 
 namespace galnotix.ViewModels

@@ -217,10 +217,10 @@ namespace galnotix.ViewModels
 
                     var popup = new Views.Popups.ScanPopup();
 
-                    if (await page.ShowPopupAsync(popup) is ZXing.Net.Maui.BarcodeResult result)
+                    if (await page.ShowPopupAsync(popup) is CameraScanner.Maui.BarcodeResult result)
                     {
-                        string rawValue = result.Value ?? "";
-                        string barcodeType = result.Format.ToString().ToLower().Contains("datamatrix") ? "datamatrix" : "ean13";
+                        string rawValue = result.DisplayValue ?? "";
+                        string barcodeType = result.BarcodeFormat.ToString().ToLower().Contains("datamatrix") ? "datamatrix" : "ean13";
                         
                         // КРИТИЧНО: Парсим честный знак сначала, чтобы получить GTIN для поиска
                         string gtin14 = "";

@@ -59,7 +59,7 @@ namespace galnotix.ViewModels
                     try
                     {
                         IsLoading = true;
-                        var client = new BasisApiClient(useProdutionServer: true, token: _Token);
+                        var client = new BasisApiClient(useToken: true, token: _Token);
                         var resp = await client.DeleteProductFromSavePlace(_SavePlace.savePlaceId, item.regId);
                         var ok = resp != null && resp.status == "0";
                         Services.ActionLogger.LogStorageProductDeleted(_BranchId, _SavePlace.savePlaceId, _SavePlace.savePlaceName, item.regId, item.productName, ok, ok ? null : (resp != null ? $"Статус {resp.status}" : "Нет ответа"));
@@ -104,7 +104,7 @@ namespace galnotix.ViewModels
                 try
                 {
                     IsLoading = true;
-                    var client = new BasisApiClient(useProdutionServer: true, token: _Token);
+                    var client = new BasisApiClient(useToken: true, token: _Token);
                     int successCount = 0;
                     
                     foreach (var item in selectedItems)
@@ -145,7 +145,7 @@ namespace galnotix.ViewModels
         {
             if (!CheckInternetConnection() || _SavePlace == null) return null;
 
-            var client = new BasisApiClient(useProdutionServer: true, token: _Token);
+            var client = new BasisApiClient(useToken: true, token: _Token);
             var scannedValue = res.DisplayValue.Replace("\u001D", "");
 
             if (res.BarcodeFormat == CameraScanner.Maui.BarcodeFormats.Ean13)
@@ -168,7 +168,7 @@ namespace galnotix.ViewModels
             }
 
             var bType = res.BarcodeFormat == CameraScanner.Maui.BarcodeFormats.Ean13 
-                ? BasisApiClient.BarcodeTypes.Ean13 
+                ? BasisApiClient.BarcodeTypes.EAN13 
                 : BasisApiClient.BarcodeTypes.DataMatrix;
 
             var data = await client.GoodsByBarcode(_BranchId, scannedValue, bType);
@@ -323,7 +323,7 @@ namespace galnotix.ViewModels
 
                             IsLoading = true;
                             var successCount = 0;
-                            var client = new BasisApiClient(useProdutionServer: true, token: _Token);
+                            var client = new BasisApiClient(useToken: true, token: _Token);
                             foreach (var id in idsToProcess)
                             {
                                 var dataResp = await client.AddProductToSavePlace(_SavePlace.savePlaceId, id);
@@ -383,7 +383,7 @@ namespace galnotix.ViewModels
                 Application.Current.Dispatcher.Dispatch(() => { IsLoading = false; return; });
                 return;
             }
-            var client = new BasisApiClient(useProdutionServer: true, token: _Token);
+            var client = new BasisApiClient(useToken: true, token: _Token);
             Application.Current.Dispatcher.Dispatch(() =>
             {
                 IsLoading = true;

@@ -19,11 +19,6 @@ public partial class IndicatorPageView : ContentPage
     private TapGestureRecognizer MarkingReport;
     private TapGestureRecognizer ChangesInInventoryReport;
 
-    public IndicatorPageView()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent()
     {
         RevenueReport = new TapGestureRecognizer();

@@ -1,5 +1,4 @@
 using galnotix.ViewModels;
-using UraniumUI.Dialogs;
 using UraniumUI.Material.Controls;
 using galnotix.ViewModels.Reports;
 using galnotix.Views.Reports;

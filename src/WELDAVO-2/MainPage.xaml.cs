@@ -233,7 +233,7 @@ public partial class MainPage : ContentPage
         if (string.IsNullOrEmpty(StaticAppData.GetApiToken()) && Preferences.Get("isRemember", false) == true)
         {
             int login = Preferences.Get("Login", 0);
-            string password = Preferences.Get("Password", "");
+            string password = await SecureStorage.Default.GetAsync("Password") ?? "";
 
             if (login > 0 && !string.IsNullOrEmpty(password))
             {

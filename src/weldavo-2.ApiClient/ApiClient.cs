@@ -5,11 +5,6 @@ using galnotix.ApiClient.ApiModels;
 using galnotix.ApiClient.ApiModels.Reports;
 using System.IO;
 using galnotix.ApiClient.ApiModels.APN;
-using galnotix.ApiClient.ApiModels.Buyers;
-using galnotix.ApiClient.ApiModels.Branches;
-using galnotix.ApiClient.ApiModels.Requisite;
-using InputKit.Shared.Validations;
-using Android.OS;
 using CommunityToolkit.Maui.Views;
 using System.Linq;
 using System.Threading;
@@ -20,7 +15,7 @@ namespace galnotix.ApiClient
     {
         HttpClient? _httpClient;
         string _Token;
-        string _BaseAddress = "https://api.pharmacy-backend.example/";
+        string _BaseAddress = Environment.GetEnvironmentVariable("GALNOTIX_API_BASE_ADDRESS") ?? "https://api.pharmacy-backend.example/";
         public enum BarcodeTypes
         {
             EAN13,

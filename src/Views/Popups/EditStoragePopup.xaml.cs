@@ -3,14 +3,12 @@ using Microsoft.Maui.Controls.Shapes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using galnotix.Controls;
 using UraniumUI.Material.Controls;
 using UraniumUI.Controls;
-using UraniumUI.Dialogs.Alerts;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using DataTemplate = Microsoft.Maui.Controls.DataTemplate;
 using galnotix.Models.Common;
-using galnotix.ApiClient.ApiModels.SavePlacesReponse;
+using static galnotix.ApiClient.ApiModels.SavePlacesReponse;
 
 namespace galnotix.Views.Popups;
 

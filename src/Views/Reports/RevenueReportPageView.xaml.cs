@@ -1,5 +1,3 @@
-using galnotix.Helpers;
-using galnotix.Services.Printers;
 using galnotix.ViewModels.Reports;
 
 namespace galnotix.Views.Reports;

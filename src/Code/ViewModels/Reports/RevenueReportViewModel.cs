@@ -3,7 +3,6 @@ using System.Windows.Input;
 using CommunityToolkit.Maui.Views;
 using galnotix.ApiClient;
 using galnotix.ApiClient.ApiModels.Reports;
-using galnotix.ObsoleteCode;
 using galnotix.Services;
 using galnotix.Services.LocalStorageService;
 using galnotix.Views.Popups;
@@ -36,7 +35,7 @@ public class RevenueReportViewModel : ViewModels.Base.ReportPageViewModelBase
                 CanUserInteract = false;
                 try
                 {
-                    BasisApiClient apiClient = new BasisApiClient(useSSL: true, authToken: WebApiToken);
+                    BasisApiClient apiClient = new BasisApiClient(useToken: true, token: WebApiToken);
                     var branches = await apiClient.ReportBranches();
                     if (branches != null && branches.status == "0" && branches.items != null)
                     {
@@ -176,7 +175,7 @@ public class RevenueReportViewModel : ViewModels.Base.ReportPageViewModelBase
                                                          var branchIds = SelectedBranches.Select(x => x.branchId).ToArray();
                                                          var branchNames = SelectedBranches.Select(x => x.branchName).ToArray();
                                                          ActionLogger.LogIndicatorReportDataRequested("Выручка", branchIds, branchNames);
-                                                         BasisApiClient apiClient = new BasisApiClient(useSSL: true, authToken: WebApiToken);
+                                                         BasisApiClient apiClient = new BasisApiClient(useToken: true, token: WebApiToken);
                                                          var response = await apiClient.ReportGetRevenue(branchIds);
                                                          var success = response != null && response.status == "0" && response.items != null;
                                                          ActionLogger.LogIndicatorReportDataReceived("Выручка", branchIds.Length, response?.items?.Length ?? 0, success, success ? null : response != null ? $"Статус {response.status}" : "Нет ответа");

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
-using Microsoft.Extensions.Logging;
 using CommunityToolkit.Maui.Views;
 
 namespace galnotix.ViewModels.Reports;

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Layouts;
 using UraniumUI.Controls;
 using galnotix.Models;
 using galnotix.ViewModels.Reports;

@@ -1,0 +1,8 @@
+using Microsoft.Maui.Headless;
+
+namespace galnotix;
+
+public static class Program
+{
+    public static void Main() => HeadlessDevice.RunConsole(MauiProgram.CreateMauiApp);
+}
