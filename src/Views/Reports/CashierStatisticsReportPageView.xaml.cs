@@ -14,7 +14,7 @@ public partial class CashierStatisticsReportPageView : ContentPage
     private CashierStatisticsReportPageView page;
     private ScrollView scroller;
 
-    public CashierStatisticsReportPageView(CashierStatiscticsReportViewModel viewModel)
+    public CashierStatisticsReportPageView(CashierStatiscticsReportViewModel viewModel = null)
     {
         InitializeComponent();
         BindingContext = viewModel;
@@ -221,6 +221,96 @@ public partial class CashierStatisticsReportPageView : ContentPage
             Content = selectionGrid
         };
     }
+
+    private View CreateCashierItemView()
+    {
+        var primary = FindResource("Primary") as Color;
+
+        var border = new Border
+        {
+            Margin = new Thickness(0, 0, 0, 10),
+            StrokeThickness = 1,
+            StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle { CornerRadius = new CornerRadius(10) }
+        };
+        border.SetAppTheme<Brush>(Border.StrokeProperty, new SolidColorBrush(primary), new SolidColorBrush(primary));
+        border.SetAppThemeColor(VisualElement.BackgroundColorProperty, FindResource("White") as Color, FindResource("Gray950") as Color);
+
+        var expander = new Expander();
+        expander.SetBinding(VisualElement.IsEnabledProperty, "IsDataLoaded");
+
+        var header = new Grid
+        {
+            Padding = new Thickness(15),
+            RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) },
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) }
+        };
+        var filialName = new Label { FontAttributes = FontAttributes.Bold, FontSize = 16 };
+        filialName.SetBinding(Label.TextProperty, "FilialName");
+        Grid.SetColumnSpan(filialName, 2);
+        header.Children.Add(filialName);
+
+        var userName = new Label { FontSize = 14, TextColor = FindResource("Gray400") as Color };
+        userName.SetBinding(Label.TextProperty, "UserName");
+        Grid.SetRow(userName, 1);
+        header.Children.Add(userName);
+
+        var cashSum = new Label { FontAttributes = FontAttributes.Bold, FontSize = 14, TextColor = primary, HorizontalOptions = LayoutOptions.End };
+        cashSum.SetBinding(Label.TextProperty, new Binding("CashSum", stringFormat: "{0:N1} руб."));
+        Grid.SetRow(cashSum, 1);
+        Grid.SetColumn(cashSum, 1);
+        header.Children.Add(cashSum);
+        expander.Header = header;
+
+        var details = new Grid
+        {
+            Padding = new Thickness(15, 0, 15, 15),
+            RowSpacing = 5,
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) }
+        };
+        for (int row = 0; row < 5; row++)
+            details.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+
+        var separator = new BoxView { HeightRequest = 1, Color = FindResource("Gray500") as Color, Margin = new Thickness(0, 0, 0, 10) };
+        Grid.SetColumnSpan(separator, 2);
+        details.Children.Add(separator);
+
+        AddDetailRow(details, 1, "Средний чек:", "AverageCheck", "{0:N1} руб.");
+        AddDetailRow(details, 2, "Выручка:", "CashSum", "{0:N1} руб.");
+        AddDetailRow(details, 3, "Среднее кол-во позиций в чеке:", "AverageCheckPos", "{0:N1} шт.");
+        AddDetailRow(details, 4, "Суммарный бонус за период:", "SumCumulativeTotal", "{0:N1} руб.");
+
+        expander.Content = details;
+        border.Content = expander;
+        return border;
+    }
+
+    private static void AddDetailRow(Grid grid, int row, string caption, string path, string stringFormat)
+    {
+        var captionLabel = new Label { Text = caption };
+        Grid.SetRow(captionLabel, row);
+        grid.Children.Add(captionLabel);
+
+        var valueLabel = new Label { FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.End };
+        valueLabel.SetBinding(Label.TextProperty, new Binding(path, stringFormat: stringFormat));
+        Grid.SetRow(valueLabel, row);
+        Grid.SetColumn(valueLabel, 1);
+        grid.Children.Add(valueLabel);
+    }
+
+    private static View CreateCellView(string path)
+    {
+        var label = new Label { VerticalOptions = LayoutOptions.Center };
+        label.SetBinding(Label.TextProperty, new Binding(path, stringFormat: "{0:N1}"));
+        return label;
+    }
+
+    private static View CreateAverageCheckCellView() => CreateCellView("AverageCheck");
+
+    private static View CreateRevenueCellView() => CreateCellView("CashSum");
+
+    private static View CreateAverageItemsCountCellView() => CreateCellView("AverageCheckPos");
+
+    private static View CreateBonusCellView() => CreateCellView("SumCumulativeTotal");
 
     private object FindResource(string key)
     {

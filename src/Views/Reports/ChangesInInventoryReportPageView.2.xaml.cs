@@ -307,4 +307,15 @@ public partial class ChangesInInventoryReportPageView : ContentPage
                    });
 		return dataTemplate;
 	}
+
+	private static object LoadAutoOrderCellTemplate() => CreateCheckBoxCell("isUseAutoOrder");
+
+	private static object LoadMarketingCellTemplate() => CreateCheckBoxCell("isASNA_BDN_Need");
+
+	private static CheckBox CreateCheckBoxCell(string path)
+	{
+		var checkBox = new CheckBox { Type = CheckBox.CheckType.Box, IsDisabled = true, HorizontalOptions = LayoutOptions.Center };
+		checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding() { Path = path });
+		return checkBox;
+	}
 }

@@ -1,8 +1,4 @@
 using CommunityToolkit.Maui.Converters;
-using galnotix.Models.Reports.ChangesInInventory;
-using galnotix.Models.Reports.SupplierPayables;
-using galnotix.Repositories.Reports.ChangesInInventory;
-using galnotix.Repositories.Reports.SupplierPayables;
 using galnotix.ViewModels;
 using galnotix.ViewModels.Reports;
 using Microsoft.Maui.Devices;
@@ -16,12 +12,6 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 
 	private ChangesInInventoryReportPageView page;
 	private ScrollView scroller;
-
-	public ChangesInInventoryReportPageView(ChangesInInventoryRepository changesInInventoryRepository)
-	{
-		InitializeComponent();
-		BindingContext = new ChangesInInventoryViewModel(this, changesInInventoryRepository);
-	}
 
 	private void InitializeComponent()
 	{
@@ -159,7 +149,7 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 			HorizontalTextAlignment = TextAlignment.Center
 		});
 		itemsView.EmptyView = itemsEmptyView;
-		itemsView.ItemTemplate = new DataTemplate(LoadItemTemplate);
+		itemsView.ItemTemplate = LoadDataTemplate();
 		portraitGrid.Children.Add(itemsView);
 		reportGrid.Children.Add(portraitGrid);
 

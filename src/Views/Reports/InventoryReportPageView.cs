@@ -6,6 +6,14 @@ namespace galnotix.Views.Reports;
 
 public partial class InventoryReportPageView : ContentPage
 {
+	private InventoryReportPageView page;
+	private ScrollView scroller;
+
+	public InventoryReportPageView()
+	{
+		InitializeComponent();
+	}
+
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull("page")]
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull("scroller")]
 	private void InitializeComponent()
@@ -237,5 +245,87 @@ public partial class InventoryReportPageView : ContentPage
 			column.Width = new GridLength(width.Value);
 		}
 		return column;
+	}
+
+	private class ItemTemplateLoader
+	{
+		public InventoryReportPageView root;
+
+		public object LoadDataTemplate()
+		{
+			var primary = FindAppResource("Primary") as Color;
+
+			var border = new Border
+			{
+				Margin = new Thickness(0d, 0d, 0d, 10d),
+				StrokeThickness = 1d,
+				StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle { CornerRadius = new CornerRadius(10d) }
+			};
+			border.SetAppTheme<Brush>(Border.StrokeProperty, new SolidColorBrush(primary), new SolidColorBrush(primary));
+			border.SetAppThemeColor(VisualElement.BackgroundColorProperty, FindAppResource("White") as Color, FindAppResource("Gray950") as Color);
+
+			var expander = new Expander();
+			expander.SetBinding(VisualElement.IsEnabledProperty, "IsDataLoaded");
+
+			var header = new Grid { Padding = new Thickness(15d) };
+			header.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+			header.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+			header.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
+			header.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+
+			var filialName = new Label { FontAttributes = FontAttributes.Bold, FontSize = 16d };
+			filialName.SetBinding(Label.TextProperty, "FilialName");
+			Grid.SetColumnSpan(filialName, 2);
+			header.Children.Add(filialName);
+
+			var typeCaption = new Label { Text = "Тип аптеки:", FontSize = 14d, TextColor = FindAppResource("Gray400") as Color };
+			Grid.SetRow(typeCaption, 1);
+			header.Children.Add(typeCaption);
+
+			var typeValue = new Label { FontAttributes = FontAttributes.Bold, FontSize = 14d, TextColor = primary, HorizontalOptions = LayoutOptions.End };
+			typeValue.SetBinding(Label.TextProperty, "typePharmacy");
+			Grid.SetRow(typeValue, 1);
+			Grid.SetColumn(typeValue, 1);
+			header.Children.Add(typeValue);
+
+			expander.Header = header;
+
+			var details = new Grid { Padding = new Thickness(15d, 0d, 15d, 15d), RowSpacing = 5d };
+			for (int row = 0; row < 8; row++)
+			{
+				details.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+			}
+			details.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
+			details.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+
+			var separator = new BoxView { HeightRequest = 1d, Color = FindAppResource("Gray500") as Color, Margin = new Thickness(0d, 0d, 0d, 10d) };
+			Grid.SetColumnSpan(separator, 2);
+			details.Children.Add(separator);
+
+			AddDetailRow(details, 1, "Нехватка обяз. ассортимента:", "qntNeedAssort", "{0:N0} шт.");
+			AddDetailRow(details, 2, "Превышение цены ЖВ:", "qntExcessPriceJV", "{0:N0} шт.");
+			AddDetailRow(details, 3, "Забракованные партии:", "uQntBrak", "{0:N0} шт.");
+			AddDetailRow(details, 4, "Истекающий срок годности:", "uQntExpiringSrokG", "{0:N0} шт.");
+			AddDetailRow(details, 5, "Стоимость с истекающим сроком:", "sumRoznExpiringSrokG", "{0:N1} руб.");
+			AddDetailRow(details, 6, "Истекший срок годности:", "uQntExpiredSrokG", "{0:N0} шт.");
+			AddDetailRow(details, 7, "Стоимость с истекшим сроком:", "sumRoznExpiredSrokG", "{0:N1} руб.");
+
+			expander.Content = details;
+			border.Content = expander;
+			return border;
+		}
+
+		private static void AddDetailRow(Grid grid, int row, string caption, string path, string stringFormat)
+		{
+			var captionLabel = new Label { Text = caption };
+			Grid.SetRow(captionLabel, row);
+			grid.Children.Add(captionLabel);
+
+			var valueLabel = new Label { FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.End };
+			valueLabel.SetBinding(Label.TextProperty, new Binding(path, stringFormat: stringFormat));
+			Grid.SetRow(valueLabel, row);
+			Grid.SetColumn(valueLabel, 1);
+			grid.Children.Add(valueLabel);
+		}
 	}
 }

@@ -5,12 +5,6 @@ using galnotix.ViewModels.Reports;
 namespace galnotix.Views.Reports;
 public partial class RealizedMarkupReportPageView : ContentPage
 {
-public RealizedMarkupReportPageView(RealizedMarkupReportPageViewModel viewModel)
-{
-InitializeComponent();
-BindingContext = viewModel;
-}
-
 private const string AmountFormat = "{0:N1} руб.";
 
 private static Color ResourceColor(string key)
@@ -41,7 +35,7 @@ private static void AddDetailRow(Grid grid, string caption, string path, int row
     grid.Children.Add(CreateAmountLabel(path, row));
 }
 
-private static View CreateFilialReportItem()
+private static View CreateMarkupItemTemplate()
 {
     var border = new Border
     {

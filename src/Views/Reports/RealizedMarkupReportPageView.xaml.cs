@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Converters;
-using galnotix.View.Reports;
-using galnotix.ViewModel.Reports;
+using galnotix.ViewModels.Reports;
 using UraniumUI.Material.Controls;
 
 namespace galnotix.Views.Reports;
@@ -12,7 +11,7 @@ public partial class RealizedMarkupReportPageView : ContentPage
     private RealizedMarkupReportPageView page;
     private ScrollView scroller;
 
-    public RealizedMarkupReportPageView(RealizedMarkupReportPage vm)
+    public RealizedMarkupReportPageView(RealizedMarkupReportViewModel vm = null)
     {
         try
         {

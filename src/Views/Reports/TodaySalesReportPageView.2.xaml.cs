@@ -17,7 +17,7 @@ public partial class TodaySalesReportPageView : ContentPage
 		return null;
 	}
 
-	private static View CreateFilialTemplate()
+	private static View LoadSalesItemTemplate()
 	{
 		Color primary = GetColorResource("Primary");
 

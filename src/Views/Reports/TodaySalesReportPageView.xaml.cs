@@ -8,6 +8,13 @@ namespace galnotix.Views.Reports {
     /// Страница с отчетом Продажи сегодня
     /// </summary>
     public partial class TodaySalesReportPageView : ContentPage {
+        private TodaySalesReportPageView page;
+        private ScrollView scroller;
+
+        public TodaySalesReportPageView() {
+            InitializeComponent();
+        }
+
         private void InitializeComponent() {
             page = this;
 

@@ -1,11 +1,11 @@
 using CommunityToolkit.Maui.Views;
-using galnotix.ViewModels.Pages;
+using galnotix.ViewModels.Reports;
 
 namespace galnotix.Views.Reports;
 
 public partial class MarkingReportPageVIew : ContentPage
 {
-	public MarkingReportPageVIew(MarkingReportPageViewModel viewModel)
+	public MarkingReportPageVIew(MarkingReportVIewModel viewModel = null)
 	{
 		BindingContext= viewModel;	
 		InitializeComponent();

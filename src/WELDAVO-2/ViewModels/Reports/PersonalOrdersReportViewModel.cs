@@ -272,11 +272,6 @@ namespace galnotix.ViewModels.Reports
             }
         });
 
-        public record ReportLine(
-            string FilialName, int branchId, string typePharmacy, int qntNeedAssort, int qntExcessPriceJV,
-            double uQntBrak, double uQntExpiringSrokG, double sumRoznExpiringSrokG, double uQntExpiredSrokG,
-            double sumRoznExpiredSrokG);
-
         public record PreReportLine(string FilialName, int branchId, int ordersCount, int saleCount,
             int expiredCount, int disableCount, bool IsDataLoaded = true);
     }

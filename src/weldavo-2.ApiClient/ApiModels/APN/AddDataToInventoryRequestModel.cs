@@ -8,6 +8,7 @@ namespace galnotix.ApiClient.ApiModels
             public string type { get; set; }
             public string data { get; set; }
             public long naklDataId { get; set; }
+            public double addedAmount { get; set; } = 1.0;
         }
     }
 }

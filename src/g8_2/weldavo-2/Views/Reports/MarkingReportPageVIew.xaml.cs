@@ -12,6 +12,9 @@ namespace galnotix.Views.Reports
     {
         private const string EmptyReportText = "Выберите филиалы и нажмите кнопку Получить данные для отображения результата";
 
+        private MarkingReportPageVIew page;
+        private ScrollView scroller;
+
         [System.Diagnostics.CodeAnalysis.MemberNotNull("page")]
         [System.Diagnostics.CodeAnalysis.MemberNotNull("scroller")]
         private void InitializeComponent()
@@ -150,12 +153,7 @@ namespace galnotix.Views.Reports
             emptyListView.Children.Add(emptyListLabel);
             itemsList.EmptyView = emptyListView;
 
-            var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new dv();
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, itemsList, portraitGrid, dataArea, selectionGrid, rootScroll, this };
-            itemTemplateLoader.root = this;
-            itemTemplate.LoadTemplate = itemTemplateLoader.LoadDataTemplate;
-            itemsList.ItemTemplate = itemTemplate;
+            itemsList.ItemTemplate = CreateFilialReportTemplate();
 
             portraitGrid.Children.Add(itemsList);
             dataArea.Children.Add(portraitGrid);

@@ -1,0 +1,9 @@
+namespace galnotix.Views;
+
+public partial class DocumentsPageView : ContentPage
+{
+    public DocumentsPageView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace galnotix.Views;
+
+public partial class DocumetDetailsPageView : ContentPage
+{
+    public DocumetDetailsPageView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace galnotix.Views.Reports;
+
+public partial class ReceiptsReportPageView : ContentPage
+{
+	public ReceiptsReportPageView()
+	{
+		InitializeComponent();
+	}
+}

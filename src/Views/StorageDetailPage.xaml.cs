@@ -1,0 +1,9 @@
+namespace galnotix.Views;
+
+public partial class StorageDetailPage : ContentPage
+{
+    public StorageDetailPage()
+    {
+        InitializeComponent();
+    }
+}
