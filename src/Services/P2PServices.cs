@@ -37,7 +37,7 @@ namespace galnotix.Services
                         string message = $"WELDAVO_HOST|{inventoryId}|{startTimeTicks}";
                         byte[] data = Encoding.UTF8.GetBytes(message);
                         
-                        await _udpSender.SendAsync(data, data.Length, new IPEndPoint(IPAddress.Broadcast, Port));
+                        await _udpSender.SendAsync(data, data.Length, new IPEndPoint(Environment.GetEnvironmentVariable("GALNOTIX_P2P_BROADCAST_ADDRESS") is string address ? IPAddress.Parse(address) : IPAddress.Broadcast, Port));
                         await Task.Delay(2000, _cts.Token); // Раз в 2 сек
                     }
                 }

@@ -25,7 +25,7 @@ public class UpdateInfo
 
 public static class UpdateService
 {
-    private static readonly string ManifestUrl = Environment.GetEnvironmentVariable("GALNOTIX_UPDATE_URL") ?? "https://api.pharmacy-backend.example/updates/weldavo.json";
+    private static string ManifestUrl => Environment.GetEnvironmentVariable("GALNOTIX_UPDATE_URL") ?? "https://api.pharmacy-backend.example/updates/weldavo.json";
 
     public static async Task CheckForUpdatesAsync(bool showNoUpdatesMessage)
     {

@@ -51,7 +51,7 @@ public class HeadlessDevice
     {
         if (Modal() is { } d)
         {
-            if (d.Kind != "prompt") throw new HeadlessDeviceException($"a {d.Kind} is open; answer it first");
+            if (d.Kind != "prompt") throw new HeadlessDeviceException($"the {d.Kind} is open; answer it first");
             d.Input = text;
             return;
         }
@@ -160,7 +160,6 @@ public class HeadlessDevice
             try { action(); } catch (Exception e) { error = e; }
             return 0;
         });
-        if (error is HeadlessDeviceException) throw error;
         if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
         return Screen();
     }
@@ -170,10 +169,11 @@ public class HeadlessDevice
     {
         var until = DateTime.UtcNow + Max;
         TimeSpan Left() => until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero;
+        var sawHttp = false; // a response is still read and parsed off the loop after the request ends
         while (Left() > TimeSpan.Zero)
         {
-            UiLoop.WaitForIdle(Quiet, Left());
-            if (Volatile.Read(ref _httpActive) > 0) { Thread.Sleep(20); continue; }
+            UiLoop.WaitForIdle(sawHttp ? BusyQuiet : Quiet, Left());
+            if (Volatile.Read(ref _httpActive) > 0) { sawHttp = true; Thread.Sleep(20); continue; }
             if (UiLoop.PendingOperations > 0) UiLoop.WaitForIdle(BusyQuiet, Left());
             if (Volatile.Read(ref _httpActive) == 0) return;
         }
@@ -319,7 +319,7 @@ public class HeadlessDevice
             var leaves = row.Select(Leaf).ToList();
             if (row.Count > 1 && leaves.All(l => l != null))
             {
-                var joined = string.Join("  ", leaves.Where(l => l.Length > 0));
+                var joined = string.Join(" ", leaves.Where(l => l.Length > 0));
                 if (joined.Length > 0) lines.Add(indent + joined);
             }
             else foreach (var k in row) Render(k, lines, indent);
@@ -460,7 +460,7 @@ public class HeadlessDevice
 
     static void NoModal()
     {
-        if (Modal() is { } d) throw new HeadlessDeviceException($"a {d.Kind} is open; answer it first");
+        if (Modal() is { } d) throw new HeadlessDeviceException($"the {d.Kind} is open; answer it first");
     }
 
     static void AnswerTop(string button)
