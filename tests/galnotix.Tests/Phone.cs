@@ -22,6 +22,8 @@ public sealed class Phone : IDisposable
         Environment.SetEnvironmentVariable("GALNOTIX_API_BASE_ADDRESS", Server.BaseAddress);
         Environment.SetEnvironmentVariable("GALNOTIX_UPDATE_URL", Server.BaseAddress + "updates/weldavo.json");
         Environment.SetEnvironmentVariable("GALNOTIX_P2P_BROADCAST_ADDRESS", "127.0.0.1");
+        Microsoft.Maui.Devices.HeadlessDeviceState.SetOrientation(Microsoft.Maui.Devices.DisplayOrientation.Portrait); // a new phone: upright and online
+        Microsoft.Maui.Devices.HeadlessDeviceState.IsOnline = true;
         Restart();
     }
 
@@ -35,11 +37,19 @@ public sealed class Phone : IDisposable
 
     public string Screen => Device.Screen();
 
-    // The screen once it shows the text (answers that arrive in the background), or as it is after a few seconds.
-    public string Shows(string text)
+    // The screen once it shows the text (or, gone: no longer shows it), or as it is after a few seconds (answers arrive in the background).
+    public string Shows(string text, bool gone = false)
     {
         var screen = Screen;
-        for (var until = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < until; screen = Screen) Thread.Sleep(100);
+        for (var until = DateTime.UtcNow.AddSeconds(10); screen.Contains(text) == gone && DateTime.UtcNow < until; screen = Screen) Thread.Sleep(100);
+        return screen;
+    }
+
+    // The same, and the test fails if that does not come.
+    public string Sees(string text, bool gone = false)
+    {
+        var screen = Shows(text, gone);
+        Xunit.Assert.True(screen.Contains(text) != gone, $"the screen {(gone ? "still shows" : "does not show")} \"{text}\":\n{screen}");
         return screen;
     }
 

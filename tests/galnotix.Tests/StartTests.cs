@@ -55,7 +55,7 @@ public class StartTests
     public void NewerVersionIsOfferedDownloadedAndOpened()
     {
         using var phone = new Phone(newerUpdate: true);
-        Assert.Contains("Доступна новая версия 1.1", phone.Shows("Доступна новая версия 1.1"));
+        phone.Sees("Доступна новая версия 1.1");
         phone.Device.Answer("Обновить");
         var apk = HeadlessDeviceState.OpenedUris.Last();
         Assert.EndsWith("weldavo-2.apk", apk);

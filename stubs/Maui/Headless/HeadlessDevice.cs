@@ -155,11 +155,17 @@ public class HeadlessDevice
     string Run(Action action)
     {
         Exception error = null;
-        UiLoop.Invoke(() =>
+        // what is not on screen yet may still come (an animation, a slow first run): look again for a few seconds
+        for (var until = DateTime.UtcNow.AddSeconds(3); ; Thread.Sleep(100), WaitIdle())
         {
-            try { action(); } catch (Exception e) { error = e; }
-            return 0;
-        });
+            error = null;
+            UiLoop.Invoke(() =>
+            {
+                try { action(); } catch (Exception e) { error = e; }
+                return 0;
+            });
+            if (error is not HeadlessDeviceException || DateTime.UtcNow > until) break;
+        }
         if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
         return Screen();
     }
