@@ -145,7 +145,15 @@ public class HeadlessDevice
     public string Screen()
     {
         WaitIdle();
-        return UiLoop.Invoke(Render);
+        var screen = UiLoop.Invoke(Render);
+        // a spinner with no dialog or popup over it: an answer is still on its way, so the screen is not settled yet
+        bool Busy() => screen.Contains("(busy)") && UiLoop.Invoke(() => Overlays.Dialogs.Count + Overlays.Popups.Count) == 0;
+        for (var until = DateTime.UtcNow + Max; Busy() && DateTime.UtcNow < until; screen = UiLoop.Invoke(Render))
+        {
+            Thread.Sleep(100);
+            WaitIdle();
+        }
+        return screen;
     }
 
     public void Quit() => WaitIdle();
