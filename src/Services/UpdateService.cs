@@ -30,6 +30,7 @@ public static class UpdateService
     public static async Task CheckForUpdatesAsync(bool showNoUpdatesMessage)
     {
         var page = Application.Current.MainPage;
+        Views.Popups.DownloadProgressPopup? popup = null;
         try
         {
             using var http = new HttpClient();
@@ -47,7 +48,7 @@ public static class UpdateService
             else if (!await page.DisplayAlert("Обновление", message, "Обновить", "Позже"))
                 return;
 
-            var popup = new Views.Popups.DownloadProgressPopup();
+            popup = new Views.Popups.DownloadProgressPopup();
             _ = page.ShowPopupAsync(popup);
             var filePath = Path.Combine(FileSystem.CacheDirectory, Path.GetFileName(new Uri(info.ApkUrl).LocalPath));
             using (var response = await http.GetAsync(info.ApkUrl, HttpCompletionOption.ResponseHeadersRead))
@@ -70,6 +71,8 @@ public static class UpdateService
         }
         catch (Exception)
         {
+            if (popup != null)
+                await popup.CloseAsync();
             if (showNoUpdatesMessage)
                 await page.DisplayAlert("Обновление", "Не удалось проверить наличие обновлений", "OK");
         }

@@ -250,6 +250,7 @@ public partial class MainPage : ContentPage
                     {
                         Preferences.Remove("Login");
                         Preferences.Remove("Password");
+                        SecureStorage.Default.Remove("Password");
                         Preferences.Remove("isRemember");
                         ActionLogger.LogAuthFailed(login.ToString(), "Ошибка сохраненной сессии", "Автоматический вход");
                     }

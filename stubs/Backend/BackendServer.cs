@@ -398,12 +398,14 @@ public sealed class BackendServer : IDisposable
             };
         });
 
-        // Every scan is stored against the line of its product (or none); a DataMatrix already stored for the invoice is ignored.
-        // A successful save marks the invoice accepted.
+        // A save replaces the stored scans of each invoice it names with the scans it sends (the page sends its whole scanned list each time).
+        // Every scan is stored against the line of its product (or none); a DataMatrix sent twice counts once. A successful save marks the invoice accepted.
         Post("/Mobile/AddDataToAPN", r =>
         {
             var status = "0";
-            foreach (var n in JsonNode.Parse(r.Body)?["items"]?.AsArray() ?? new JsonArray())
+            var items = JsonNode.Parse(r.Body)?["items"]?.AsArray() ?? new JsonArray();
+            foreach (var named in Data.Invoices.Where(i => r.Can(i.BranchId) && items.Any(n => (int?)n?["naklTitleID"] == i.NaklTitleID))) named.Scans.Clear();
+            foreach (var n in items)
             {
                 var inv = Data.Invoices.FirstOrDefault(i => i.NaklTitleID == ((int?)n?["naklTitleID"] ?? 0) && r.Can(i.BranchId));
                 if (inv == null) { status = "1"; continue; }

@@ -61,6 +61,12 @@ public class InvoiceTests
         var invoice = phone.Server.Data.Invoices.Single(i => i.NaklTitleID == 401);
         Assert.True(invoice.Accepted);
         Assert.Contains(invoice.Scans, s => s.Data == "4601234010016");
+
+        phone.Device.Answer("OK");
+        Scan(phone, "ean13", "4601234010054"); // a second save sends the whole list again: it replaces, not adds
+        phone.Device.Tap("Сохранить");
+        phone.Sees("Данные успешно отправлены");
+        Assert.Equal(new[] { "4601234010016", "4601234010054" }, invoice.Scans.Select(s => s.Data));
     }
 
     [Fact]

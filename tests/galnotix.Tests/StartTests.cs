@@ -43,12 +43,17 @@ public class StartTests
     }
 
     [Fact]
-    public void RememberedLoginLogsInByItselfOnRestart()
+    public async Task RememberedLoginLogsInByItselfOnRestartUntilRefused()
     {
         using var phone = new Phone();
         phone.Login(remember: true);
         phone.Restart();
         Assert.Contains("Индикаторная панель", phone.Screen);
+
+        phone.Server.Data.Users.Single(u => u.CustomerId == 1001).Password = "changed"; // refused: the remembered login is forgotten
+        phone.Restart();
+        Assert.DoesNotContain("Индикаторная панель", phone.Screen);
+        Assert.Null(await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("Password"));
     }
 
     [Fact]
@@ -60,6 +65,13 @@ public class StartTests
         var apk = HeadlessDeviceState.OpenedUris.Last();
         Assert.EndsWith("weldavo-2.apk", apk);
         Assert.Equal(262144, new FileInfo(apk).Length);
+
+        phone.Device.Tap("☰");
+        phone.Device.Tap("Проверить обновления");
+        phone.Server.Stop(); // the download fails: the popup closes
+        var screen = phone.Device.Answer("Обновить");
+        Assert.Contains("Не удалось проверить наличие обновлений", screen);
+        Assert.DoesNotContain("Подготовка к скачиванию", screen);
     }
 
     [Fact]
