@@ -403,12 +403,12 @@ public sealed class BackendServer : IDisposable
         Post("/Mobile/AddDataToAPN", r =>
         {
             var status = "0";
-            var items = JsonNode.Parse(r.Body)?["items"]?.AsArray() ?? new JsonArray();
-            foreach (var named in Data.Invoices.Where(i => r.Can(i.BranchId) && items.Any(n => (int?)n?["naklTitleID"] == i.NaklTitleID))) named.Scans.Clear();
-            foreach (var n in items)
+            var named = new HashSet<Invoice>();
+            foreach (var n in JsonNode.Parse(r.Body)?["items"]?.AsArray() ?? new JsonArray())
             {
                 var inv = Data.Invoices.FirstOrDefault(i => i.NaklTitleID == ((int?)n?["naklTitleID"] ?? 0) && r.Can(i.BranchId));
                 if (inv == null) { status = "1"; continue; }
+                if (named.Add(inv)) inv.Scans.Clear();
                 var type = ((string)n["type"] ?? "").ToLowerInvariant();
                 var data = Clean((string)n["data"]);
                 if (type == "datamatrix" && inv.Scans.Any(s => s.Data == data)) continue;
