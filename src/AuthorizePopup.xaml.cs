@@ -95,6 +95,7 @@ public partial class AuthorizePopup : Popup
 		catch (Exception ex)
 		{
 			Services.ActionLogger.LogAuthFailed(LoginText.Text ?? "", ex.Message, "Ручной ввод");
+			ViewModels.Base.ViewModelBase.ShowNoInternetAlert();
 		}
 	}
 

@@ -52,7 +52,7 @@ namespace galnotix.Services
             try 
             {
                 _udpListener = new UdpClient();
-                _udpListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+                _udpListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 
                 // Важно: привязываем к любому адресу, чтобы слушать broadcast - для всех сетевых адаптеров
                 _udpListener.Client.Bind(new IPEndPoint(IPAddress.Any, Port));
@@ -128,8 +128,15 @@ namespace galnotix.Services
         private const int Port = 49002;
         private HttpListener _listener;
         private bool _isRunning;
+        private readonly string _token;
 
         public event Action<List<LocalScannedItem>> OnScansReceived;
+
+        // Принимаются только сканы, подписанные токеном этой инвентаризации (из её QR)
+        public P2PSyncServer(string token)
+        {
+            _token = token;
+        }
 
         public void Start()
         {
@@ -165,6 +172,11 @@ namespace galnotix.Services
                 {
                     using var reader = new System.IO.StreamReader(context.Request.InputStream, context.Request.ContentEncoding);
                     string json = reader.ReadToEnd();
+                    if (context.Request.Headers["X-Signature"] != Sign(json, _token))
+                    {
+                        context.Response.StatusCode = 403;
+                        return;
+                    }
                     var items = JsonConvert.DeserializeObject<List<LocalScannedItem>>(json);
                     
                     if (items != null && items.Count > 0)
@@ -189,7 +201,7 @@ namespace galnotix.Services
         }
 
         // Метод для отправки данных (клиентом)
-        public static async Task<bool> SendScansToPeer(string ip, List<LocalScannedItem> items)
+        public static async Task<bool> SendScansToPeer(string ip, List<LocalScannedItem> items, string token)
         {
             try 
             {
@@ -197,11 +209,16 @@ namespace galnotix.Services
                 client.Timeout = TimeSpan.FromSeconds(5);
                 string json = JsonConvert.SerializeObject(items);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
+                content.Headers.Add("X-Signature", Sign(json, token));
                 
                 var response = await client.PostAsync($"http://{ip}:{Port}/sync", content);
                 return response.IsSuccessStatusCode;
             }
             catch { return false; }
         }
+
+        // Подпись батча токеном сессии: сам токен по сети не передаётся
+        static string Sign(string json, string token) =>
+            Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData(Encoding.UTF8.GetBytes(token ?? ""), Encoding.UTF8.GetBytes(json)));
     }
 }

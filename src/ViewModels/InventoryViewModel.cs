@@ -207,7 +207,7 @@ namespace galnotix.ViewModels
         public ICommand LeadCommand => _LeadCommand ??= new Command(o =>
         {
             StopP2P();
-            _SyncServer = new P2PSyncServer();
+            _SyncServer = new P2PSyncServer(_Token);
             _SyncServer.OnScansReceived += scans => MainThread.BeginInvokeOnMainThread(() =>
             {
                 Record(scans);
@@ -243,7 +243,7 @@ namespace galnotix.ViewModels
                 return;
             }
 
-            if (await P2PSyncServer.SendScansToPeer(_LeaderIp, scans))
+            if (await P2PSyncServer.SendScansToPeer(_LeaderIp, scans, _Token))
             {
                 _Draft.items.RemoveAll(scans.Contains);
                 DraftStorage.Save(_Draft);

@@ -101,11 +101,11 @@ namespace galnotix.ViewModels
 
             if (await Application.Current.MainPage.DisplayAlert("Подтверждение", $"Вы действительно хотите удалить {selectedItems.Count} выбранных товаров из текущего места хранения?", "Да", "Нет"))
             {
+                int successCount = 0;
                 try
                 {
                     IsLoading = true;
                     var client = new BasisApiClient(useToken: true, token: _Token);
-                    int successCount = 0;
                     
                     foreach (var item in selectedItems)
                     {
@@ -130,7 +130,7 @@ namespace galnotix.ViewModels
                 catch (Exception ex)
                 {
                     System.Console.WriteLine(ex.Message);
-                    Services.ActionLogger.LogStorageBatchProductsDeleted(_BranchId, _SavePlace.savePlaceId, _SavePlace.savePlaceName, selectedItems.Count, 0, selectedItems.Select(x => x.productName).ToList(), false, ex.Message);
+                    Services.ActionLogger.LogStorageBatchProductsDeleted(_BranchId, _SavePlace.savePlaceId, _SavePlace.savePlaceName, selectedItems.Count, successCount, selectedItems.Select(x => x.productName).ToList(), false, ex.Message);
                     ShowNoInternetAlert();
                 }
                 finally
@@ -337,7 +337,8 @@ namespace galnotix.ViewModels
                             Services.ActionLogger.LogStorageBatchProductsAdded(_BranchId, _SavePlace.savePlaceId, _SavePlace.savePlaceName, idsToProcess.Count, successCount, productNamesToLog, batchSuccess, batchSuccess ? null : $"Добавлено {successCount} из {idsToProcess.Count}");
 
                             await Task.Delay(300);
-                            await LoadDataAsync(_SavePlace, successCount);
+                            if (successCount > 0)
+                                await LoadDataAsync(_SavePlace, successCount);
 
                             if (successCount == idsToProcess.Count)
                             {

@@ -184,7 +184,7 @@ public class StorageViewModel : ViewModelBase
                                     galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
 
                                     await Task.Delay(200);
-                                    await ReloadDataAsync();
+                                    await ReloadDataAsync(isEntered: false);
                                     DisplayAlertOnEdit(rr);
                                 }
                                 catch (Exception ex)
@@ -414,7 +414,7 @@ public class StorageViewModel : ViewModelBase
                         bool success = rr != null && rr.status == "0";
                         galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
                         await Task.Delay(200);
-                        await ReloadDataAsync();
+                        await ReloadDataAsync(isEntered: false);
                         DisplayAlertOnEdit(rr);
                     }
                 }
@@ -447,7 +447,7 @@ public class StorageViewModel : ViewModelBase
                         bool success = rr != null && rr.status == "0";
                         galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
                         await Task.Delay(200);
-                        await ReloadDataAsync();
+                        await ReloadDataAsync(isEntered: false);
                         DisplayAlertOnEdit(rr);
                     }
                 }
@@ -480,7 +480,7 @@ public class StorageViewModel : ViewModelBase
                         bool success = rr != null && rr.status == "0";
                         galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
                         await Task.Delay(200);
-                        await ReloadDataAsync();
+                        await ReloadDataAsync(isEntered: false);
                         DisplayAlertOnEdit(rr);
                     }
                 }
@@ -498,7 +498,7 @@ public class StorageViewModel : ViewModelBase
         ReloadDataAsync();
     }
 
-    public async Task ReloadDataAsync(int expectedDelta = 0)
+    public async Task ReloadDataAsync(int expectedDelta = 0, bool isEntered = true)
     {
         if (!ViewModelBase.CheckInternetConnection())
         {
@@ -535,7 +535,7 @@ public class StorageViewModel : ViewModelBase
                         UpdateCollection(Other, otherList);
                     });
 
-                    if (expectedDelta == 0)
+                    if (expectedDelta == 0 && isEntered)
                     {
                         galnotix.Services.ActionLogger.LogStorageEntered(_BranchId, vitrinesList.Count, warehousesList.Count, otherList.Count);
                     }

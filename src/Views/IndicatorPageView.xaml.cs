@@ -34,7 +34,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
             ActionLogger.LogIndicatorReportOpened("Выручка", "revenue");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await Application.Current.MainPage.Navigation.PushAsync(new RevenueReportPageView()
                 {
@@ -54,7 +54,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
             ActionLogger.LogIndicatorReportOpened("Реализованная наценка", "realized_markup");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await Application.Current.MainPage.Navigation.PushAsync(new RealizedMarkupReportPageView()
                 {
@@ -74,7 +74,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
              ActionLogger.LogIndicatorReportOpened("Товарные запасы", "inventory");
-             MainThread.BeginInvokeOnMainThread(async () =>
+             await MainThread.InvokeOnMainThreadAsync(async () =>
              {
                  await Application.Current.MainPage.Navigation.PushAsync(new InventoryReportPageView()
                  {
@@ -93,7 +93,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
              ActionLogger.LogIndicatorReportOpened("Персональные заказы", "personal_orders");
-             MainThread.BeginInvokeOnMainThread(async () =>
+             await MainThread.InvokeOnMainThreadAsync(async () =>
              {
                  await Application.Current.MainPage.Navigation.PushAsync(new PersonalOrdersReportPageView()
                  {
@@ -112,7 +112,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
              ActionLogger.LogIndicatorReportOpened("Приходы", "receipts");
-             MainThread.BeginInvokeOnMainThread(async () =>
+             await MainThread.InvokeOnMainThreadAsync(async () =>
              {
                  await Application.Current.MainPage.Navigation.PushAsync(new ReceiptsReportPageView()
                  {
@@ -132,7 +132,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
              ActionLogger.LogIndicatorReportOpened("Кассиры", "cashiers");
-             MainThread.BeginInvokeOnMainThread(async () =>
+             await MainThread.InvokeOnMainThreadAsync(async () =>
              {
                  await Application.Current.MainPage.Navigation.PushAsync(new CashierStatisticsReportPageView()
                  {
@@ -152,7 +152,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
              ActionLogger.LogIndicatorReportOpened("Продажи сегодня", "today_sales");
-             MainThread.BeginInvokeOnMainThread(async () =>
+             await MainThread.InvokeOnMainThreadAsync(async () =>
              {
                  await Application.Current.MainPage.Navigation.PushAsync(new TodaySalesReportPageView()
                  {
@@ -171,7 +171,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
             ActionLogger.LogIndicatorReportOpened("Маркировка", "marking");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await Application.Current.MainPage.Navigation.PushAsync(new MarkingReportPageVIew
                 {
@@ -190,7 +190,7 @@ public partial class IndicatorPageView : ContentPage
         try
         {
             ActionLogger.LogIndicatorReportOpened("Изменение товарного запаса", "changes_in_inventory");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await Application.Current.MainPage.Navigation.PushAsync(new ChangesInInventoryReportPageView()
                 {

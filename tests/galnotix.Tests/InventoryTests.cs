@@ -120,7 +120,8 @@ public class InventoryTests
         phone.Device.Tap("Ведущий");
         phone.Sees("Ведущее устройство: ожидание сканов");
         var scan = new LocalScannedItem { type = "ean13", data = Charcoal, barcode = Charcoal, regId = 1011, naklDataId = 70111 };
-        Assert.True(await P2PSyncServer.SendScansToPeer("127.0.0.1", [scan]));
+        Assert.False(await P2PSyncServer.SendScansToPeer("127.0.0.1", [scan], "sto-4b8d1e6a")); // a phone with another session's QR
+        Assert.True(await P2PSyncServer.SendScansToPeer("127.0.0.1", [scan], "inv-7f3a9c2e"));
         Assert.Contains("Отсканировано: 1 из 30", phone.Sees("Получено сканов с других устройств: 1"));
         phone.Device.Back(); // the page stops its server
     }

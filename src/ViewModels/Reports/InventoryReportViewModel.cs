@@ -171,6 +171,7 @@ namespace galnotix.ViewModels.Reports
                 .ContinueWith((o) =>
                 {
                     IsLoading = false;
+                    o.GetAwaiter().GetResult();
                 });
             }
             catch (Exception ex)

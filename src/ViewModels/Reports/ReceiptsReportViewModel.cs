@@ -123,6 +123,7 @@ namespace galnotix.ViewModels.Reports
                 }
                 // Логируем выбор всех филиалов
                 ActionLogger.LogIndicatorBranchesSelected("Приходы", FilialNames.Count, FilialNames.ToList(), true);
+                ReceiptsItems = new ObservableCollection<ReportLine>(FilialNames.Select(filial => new ReportLine(filial, 0, 0, string.Empty, 0, 0, 0, false)));
             }
         });
         public ICommand GetReportData => _GetReportData ??= new Microsoft.Maui.Controls.Command(async (obj) =>
@@ -191,6 +192,7 @@ namespace galnotix.ViewModels.Reports
                 .ContinueWith((o) =>
                 {
                     IsLoading = false;
+                    o.GetAwaiter().GetResult();
                 });
             }
             catch (Exception ex)

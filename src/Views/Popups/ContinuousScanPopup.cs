@@ -8,6 +8,7 @@ namespace galnotix.Views.Popups
     public partial class ContinuousScanPopup : Popup
     {
         private bool _isProcessing = false;
+        private bool _isClosed = false;
 
         /// <summary>
         /// Вызывается при каждом сканировании штрихкода.
@@ -51,7 +52,7 @@ namespace galnotix.Views.Popups
                     await Task.Delay(500);
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        camera.CameraEnabled = true;
+                        camera.CameraEnabled = !_isClosed;
                         _isProcessing = false;
                     });
                 }
@@ -78,6 +79,7 @@ namespace galnotix.Views.Popups
 
         private void Popup_Closed(object? sender, PopupClosedEventArgs e)
         {
+            _isClosed = true;
             camera.TorchOn = false;
             camera.CameraEnabled = false;
         }

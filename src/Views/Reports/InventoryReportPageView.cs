@@ -177,7 +177,7 @@ public partial class InventoryReportPageView : ContentPage
 		dataGrid.Columns.Add(CreateColumn("Кол-во забрак. партий в упаковках (на которые не было реакции пользователей), шт.", "uQntBrak", "{0:N0}", 200d));
 		dataGrid.Columns.Add(CreateColumn("Кол-во упаковок с истекающим сроком годности, шт.", "uQntExpiringSrokG", "{0:N0}", 150d));
 		dataGrid.Columns.Add(CreateColumn("Розн. стоимость партий с истекающим сроком годности в упаковках, руб.", "sumRoznExpiringSrokG", "{0:N1}", 150d));
-		dataGrid.Columns.Add(CreateColumn("Кол-во упаковок с истекшим сроком годности, шт.", "uQntExpiredSrokG", "{0:N1}", 150d));
+		dataGrid.Columns.Add(CreateColumn("Кол-во упаковок с истекшим сроком годности, шт.", "uQntExpiredSrokG", "{0:N0}", 150d));
 		dataGrid.Columns.Add(CreateColumn("Розн. стоимость партий с истекшим сроком годности в упаковках, руб.", "sumRoznExpiredSrokG", "{0:N1}", 150d));
 
 		var dataGridLoadingIndicator = new ActivityIndicator();

@@ -144,6 +144,7 @@ public class RevenueReportViewModel : ViewModels.Base.ReportPageViewModelBase
                                                           SelectedFilialNames.Add(item);
                                                       }
                                                       ActionLogger.LogIndicatorBranchesSelected("Выручка", FilialNames.Count, FilialNames.ToList(), true);
+                                                      RevenueItems = new ObservableCollection<ReportLine>(FilialNames.Select(s => new ReportLine(s, 0, 0, 0, 0, 0, 0, 0, 0, false)));
                                                   }
 
                                                   IsLoading = false;
@@ -213,7 +214,7 @@ public class RevenueReportViewModel : ViewModels.Base.ReportPageViewModelBase
                                                          }
                                                      }
                                                  })
-                                                 .ContinueWith(o => { IsLoading = false; });
+                                                 .ContinueWith(o => { IsLoading = false; o.GetAwaiter().GetResult(); });
                                          }
                                          catch (Exception e)
                                          {

@@ -164,6 +164,7 @@ public class ChangesInInventoryReportViewModel : ReportPageViewModelBase
                     SelectedFilialNames.Add(item);
                 }
                 ActionLogger.LogIndicatorBranchesSelected("Изменение товарного запаса", FilialNames.Count, FilialNames.ToList(), isSelectAll: true);
+                ChangesInInventoryItems = new ObservableCollection<ReportLine>(FilialNames.Select(item => new ReportLine(item, 0, 0, 0, 0, 0, 0, 0, 0, 0, false, 0, 0, 0, 0, false, 0, 0, IsDataLoaded: false)));
             }
         });
 
@@ -251,7 +252,7 @@ public class ChangesInInventoryReportViewModel : ReportPageViewModelBase
                             });
                         }
                     }
-                }).ContinueWith(o => { IsLoading = false; });
+                }).ContinueWith(o => { IsLoading = false; o.GetAwaiter().GetResult(); });
             }
             catch (Exception ex)
             {

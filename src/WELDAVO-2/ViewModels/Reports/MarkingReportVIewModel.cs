@@ -147,6 +147,7 @@ namespace galnotix.ViewModels.Reports
                         foreach (var item in FilialNames)
                             SelectedFilialNames.Add(item);
                         Services.ActionLogger.LogIndicatorBranchesSelected("Маркировка", FilialNames.Count, FilialNames.ToList(), true);
+                        MarkingItems = new ObservableCollection<ReportLine>(FilialNames.Select(branch => new ReportLine(branch, 0, string.Empty, 0, 0, 0, 0, string.Empty, string.Empty, string.Empty, 0, false)));
                     }
                 });
             }
@@ -227,7 +228,7 @@ namespace galnotix.ViewModels.Reports
                                     });
                                 }
                             }
-                        }).ContinueWith(o => IsLoading = false);
+                        }).ContinueWith(o => { IsLoading = false; o.GetAwaiter().GetResult(); });
                     }
                     catch (System.Exception ex)
                     {

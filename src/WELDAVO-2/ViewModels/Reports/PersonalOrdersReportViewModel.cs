@@ -209,7 +209,7 @@ namespace galnotix.ViewModels.Reports
                                     PreReportLines = newCollection;
                                 });
                             }
-                        }).ContinueWith(o => { IsLoading = false; }
+                        }).ContinueWith(o => { IsLoading = false; o.GetAwaiter().GetResult(); }
                     );
                 }
                 catch (Exception e)

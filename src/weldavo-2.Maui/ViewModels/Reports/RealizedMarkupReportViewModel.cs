@@ -137,6 +137,7 @@ namespace galnotix.ViewModels.Reports
                         SelectedFilialNames.Add(Fn);
                     }
                     ActionLogger.LogIndicatorBranchesSelected("Реализованная наценка", FilialNames.Count, FilialNames.ToList(), true);
+                    MarkupItems = new ObservableCollection<ReportLine>(FilialNames.Select(item => new ReportLine(item, 0, 0, 0, 0, 0, 0, 0, 0, false)));
                 }
             });
 
@@ -213,6 +214,7 @@ namespace galnotix.ViewModels.Reports
                             }).ContinueWith(ob =>
                             {
                                 IsLoading = false;
+                                ob.GetAwaiter().GetResult();
                             });
                     }
                     catch (Exception ex)
