@@ -18,7 +18,7 @@ public class HeadlessDeviceException(string message) : Exception(message);
 public class HeadlessDevice
 {
     static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150), BusyQuiet = TimeSpan.FromMilliseconds(600), Max = TimeSpan.FromSeconds(15);
-    static int _httpActive;
+    static int _httpActive, _httpStarted, _httpStartedSeen;
     static MeterListener _httpListener;
 
     public MauiApp MauiApp { get; private set; }
@@ -187,9 +187,11 @@ public class HeadlessDevice
         while (Left() > TimeSpan.Zero)
         {
             UiLoop.WaitForIdle(sawHttp ? BusyQuiet : Quiet, Left());
+            // a request that began and ended unseen since the last wait (a refused connection) is handled off the loop too
+            if (!sawHttp && Volatile.Read(ref _httpStarted) != _httpStartedSeen) { sawHttp = true; continue; }
             if (Volatile.Read(ref _httpActive) > 0) { sawHttp = true; Thread.Sleep(20); continue; }
             if (UiLoop.PendingOperations > 0) UiLoop.WaitForIdle(BusyQuiet, Left());
-            if (Volatile.Read(ref _httpActive) == 0) return;
+            if (Volatile.Read(ref _httpActive) == 0) { _httpStartedSeen = Volatile.Read(ref _httpStarted); return; }
         }
     }
 
@@ -204,7 +206,7 @@ public class HeadlessDevice
                     listener.EnableMeasurementEvents(instrument);
             }
         };
-        _httpListener.SetMeasurementEventCallback<long>((_, value, _, _) => Interlocked.Add(ref _httpActive, (int)value));
+        _httpListener.SetMeasurementEventCallback<long>((_, value, _, _) => { Interlocked.Add(ref _httpActive, (int)value); if (value > 0) Interlocked.Increment(ref _httpStarted); });
         _httpListener.Start();
     }
 
