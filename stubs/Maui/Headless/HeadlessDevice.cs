@@ -18,7 +18,12 @@ public class HeadlessDeviceException(string message) : Exception(message);
 public class HeadlessDevice
 {
     static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150), BusyQuiet = TimeSpan.FromMilliseconds(600), Max = TimeSpan.FromSeconds(15);
-    static int _httpActive, _httpStarted, _httpStartedSeen;
+    static int _httpActive, _httpStarted, _httpStartedSeen, _offLoop;
+    // work the app started from the loop (Task.Run, continuations) carries this flag: counted while it runs on another thread
+    static readonly AsyncLocal<bool> _fromLoop = new(change =>
+    {
+        if (change.ThreadContextChanged && !UiLoop.IsUiThread) Interlocked.Add(ref _offLoop, change.CurrentValue ? 1 : -1);
+    });
     static MeterListener _httpListener;
 
     public MauiApp MauiApp { get; private set; }
@@ -27,6 +32,9 @@ public class HeadlessDevice
     public static HeadlessDevice Start(Func<MauiApp> createApp, string dataDir)
     {
         WatchHttp();
+        // the test's own thread blocks while it waits on the device: more pool threads, so the app's background work is not held up behind it
+        ThreadPool.GetMinThreads(out var workers, out var io);
+        ThreadPool.SetMinThreads(Math.Max(workers, 16), io);
         Directory.CreateDirectory(dataDir);
         HeadlessDeviceState.DataDirectory = dataDir;
         HeadlessDeviceState.Reset();
@@ -34,6 +42,7 @@ public class HeadlessDevice
         var device = new HeadlessDevice();
         device.Run(() =>
         {
+            _fromLoop.Value = true;
             device.MauiApp = createApp();
             device.App = (Application)device.MauiApp.Services.GetService(typeof(IApplication)); // its MainPage appears by itself
         });
@@ -178,7 +187,8 @@ public class HeadlessDevice
         return Screen();
     }
 
-    // Idle: the loop queue stayed empty for a while, async handlers still running had a longer quiet time, no HTTP request is in flight.
+    // Idle: the loop queue stayed empty for a while, async handlers still running had a longer quiet time, no HTTP request is in flight,
+    // and no work the app started off the loop is queued or running.
     void WaitIdle()
     {
         var until = DateTime.UtcNow + Max;
@@ -189,7 +199,7 @@ public class HeadlessDevice
             UiLoop.WaitForIdle(sawHttp ? BusyQuiet : Quiet, Left());
             // a request that began and ended unseen since the last wait (a refused connection) is handled off the loop too
             if (!sawHttp && Volatile.Read(ref _httpStarted) != _httpStartedSeen) { sawHttp = true; continue; }
-            if (Volatile.Read(ref _httpActive) > 0) { sawHttp = true; Thread.Sleep(20); continue; }
+            if (Volatile.Read(ref _httpActive) > 0 || Volatile.Read(ref _offLoop) > 0 || ThreadPool.PendingWorkItemCount > 0) { sawHttp = true; Thread.Sleep(20); continue; }
             if (UiLoop.PendingOperations > 0) UiLoop.WaitForIdle(BusyQuiet, Left());
             if (Volatile.Read(ref _httpActive) == 0) { _httpStartedSeen = Volatile.Read(ref _httpStarted); return; }
         }
