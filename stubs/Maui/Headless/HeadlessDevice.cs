@@ -193,13 +193,13 @@ public class HeadlessDevice
     {
         var until = DateTime.UtcNow + Max;
         TimeSpan Left() => until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero;
-        var sawHttp = false; // a response is still read and parsed off the loop after the request ends
+        var sawWork = false; // a request or other work off the loop was seen: a response is still read and parsed after the request ends
         while (Left() > TimeSpan.Zero)
         {
-            UiLoop.WaitForIdle(sawHttp ? BusyQuiet : Quiet, Left());
+            UiLoop.WaitForIdle(sawWork ? BusyQuiet : Quiet, Left());
             // a request that began and ended unseen since the last wait (a refused connection) is handled off the loop too
-            if (!sawHttp && Volatile.Read(ref _httpStarted) != _httpStartedSeen) { sawHttp = true; continue; }
-            if (Volatile.Read(ref _httpActive) > 0 || Volatile.Read(ref _offLoop) > 0 || ThreadPool.PendingWorkItemCount > 0) { sawHttp = true; Thread.Sleep(20); continue; }
+            if (!sawWork && Volatile.Read(ref _httpStarted) != _httpStartedSeen) { sawWork = true; continue; }
+            if (Volatile.Read(ref _httpActive) > 0 || Volatile.Read(ref _offLoop) > 0 || ThreadPool.PendingWorkItemCount > 0) { sawWork = true; Thread.Sleep(20); continue; }
             if (UiLoop.PendingOperations > 0) UiLoop.WaitForIdle(BusyQuiet, Left());
             if (Volatile.Read(ref _httpActive) == 0) { _httpStartedSeen = Volatile.Read(ref _httpStarted); return; }
         }
