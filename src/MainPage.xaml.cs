@@ -1,330 +1,290 @@
-using System;
-using Microsoft.Maui;
-using Microsoft.Maui.Controls;
+using System.Diagnostics;
+using CommunityToolkit.Maui.Views;
+using galnotix.ApiClient;
+using galnotix.Models;
+using galnotix.Services;
+using galnotix.ViewModels;
+using galnotix.Views;
+using galnotix.Views.Common;
+using galnotix.Views.Popups;
+using Microsoft.AppCenter.Crashes;
 using Microsoft.Maui.Controls.Shapes;
-using Microsoft.Maui.Graphics;
-using Rectangle = Microsoft.Maui.Controls.Shapes.Rectangle;
 
 namespace galnotix;
 
 public partial class MainPage : ContentPage
 {
-    private Border IndicatorFrame = null!;
-    private Frame Overlay = null!;
-    private Grid Flyout = null!;
-    private Switch ContinuousScanSwitch = null!;
-    private Switch AutoUpdateSwitch = null!;
-    private Button AuthorizeBtn = null!;
-    private Button CheckUpdatesBtn = null!;
-    private Button ExportDraftsBtn = null!;
+    int count = 0;
+    private bool _isContinuousScanInitialized;
+    private bool _isAutoUpdateInitialized;
 
-    private static T Resource<T>(string key) => (T)Application.Current!.Resources[key];
-
-    private void InitializeComponent()
+    public MainPage()
     {
-        var root = new Grid
+
+        InitializeComponent();
+
+        try
         {
-            RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(), new RowDefinition() },
-            ColumnDefinitions = { new ColumnDefinition(), new ColumnDefinition() }
-        };
-
-        // Кнопка открытия бокового меню
-        var menuButton = new Button
+            BindingContext = new MainPageViewModel();
+        }
+        catch (Exception ex)
         {
-            Text = "☰",
-            FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Button)),
-            CornerRadius = 0,
-            HorizontalOptions = LayoutOptions.Start,
-            WidthRequest = 50
-        };
-        menuButton.SetAppThemeColor(Button.TextColorProperty, Colors.White, Resource<Color>("IconColor"));
-        menuButton.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("IconBackgroundLightColor"), Resource<Color>("IconBackgroundDarkColor"));
-        menuButton.Clicked += ShowFlyout;
+            Crashes.TrackError(ex);
+        }
 
-        var menuTitle = new Label
-        {
-            Style = Resource<Style>("SubHeadline"),
-            Text = "Меню",
-            FontSize = 18,
-            VerticalOptions = LayoutOptions.Center,
-            HorizontalOptions = LayoutOptions.Center
-        };
-        Grid.SetColumn(menuTitle, 1);
-
-        var header = new Border
-        {
-            WidthRequest = 150,
-            HorizontalOptions = LayoutOptions.Start,
-            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(20) },
-            Content = new Grid
-            {
-                ColumnDefinitions = { new ColumnDefinition(GridLength.Auto), new ColumnDefinition() },
-                Children = { menuButton, menuTitle }
-            }
-        };
-        root.Children.Add(header);
-
-        // Плитки разделов
-        root.Children.Add(CreateTile("ok_icon.png", "Инвентаризация", new Thickness(20, 70, 0, 0), 1, 0, FrameTapped));
-        root.Children.Add(CreateTile("box_icon.png", "Места хранения", new Thickness(0, 70, 20, 0), 1, 1, StorageTapped));
-        root.Children.Add(CreateTile("document_icon.png", "Приемка накладных", new Thickness(20, -70, 0, 20), 2, 0, DocumentTapped));
-        IndicatorFrame = CreateTile("indicator_icon.png", "Индикаторная панель", new Thickness(0, -70, 20, 20), 2, 1, IndicatorTapped);
-        root.Children.Add(IndicatorFrame);
-
-        // Затемняющая подложка под меню
-        Overlay = new Frame
-        {
-            IsVisible = false,
-            BorderColor = Colors.Transparent,
-            WidthRequest = 900,
-            Opacity = 0.5
-        };
-        Grid.SetRow(Overlay, 0);
-        Grid.SetRowSpan(Overlay, 2);
-        Overlay.SetAppThemeColor(VisualElement.BackgroundColorProperty, null!, Resource<Color>("Black"));
-        var overlayTap = new TapGestureRecognizer();
-        overlayTap.Tapped += OnOverlayTap;
-        Overlay.GestureRecognizers.Add(overlayTap);
-        root.Children.Add(Overlay);
-
-        // Боковое меню
-        Flyout = new Grid
-        {
-            WidthRequest = 400,
-            HorizontalOptions = LayoutOptions.Start,
-            TranslationX = -400,
-            RowDefinitions =
-            {
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Star),
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Auto)
-            }
-        };
-        Grid.SetRow(Flyout, 1);
-        Grid.SetRowSpan(Flyout, 2);
-        Flyout.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("White"), Resource<Color>("Black"));
-
-        var brandTitle = new Label
-        {
-            Text = "МЕДИНФО",
-            TextColor = Colors.White,
-            FontAttributes = FontAttributes.Bold,
-            FontSize = 18,
-            HorizontalTextAlignment = TextAlignment.Center,
-            Margin = new Thickness(0, 0, 0, 15),
-            VerticalOptions = LayoutOptions.End
-        };
-        Grid.SetRow(brandTitle, 1);
-
-        var brand = new Grid
-        {
-            HeightRequest = 170,
-            Background = new LinearGradientBrush
-            {
-                StartPoint = new Point(0, 0),
-                EndPoint = new Point(1, 1),
-                GradientStops =
-                {
-                    new GradientStop(Resource<Color>("Primary"), 0f),
-                    new GradientStop(Resource<Color>("PrimaryDark"), 1f)
-                }
-            },
-            RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star) },
-            Children =
-            {
-                new Border
-                {
-                    VerticalOptions = LayoutOptions.Center,
-                    HorizontalOptions = LayoutOptions.Center,
-                    Margin = new Thickness(0, 25, 0, 10),
-                    BackgroundColor = Colors.White,
-                    StrokeThickness = 0,
-                    StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(40) },
-                    Content = new Image
-                    {
-                        Source = ImageSource.FromFile("kfs.png"),
-                        Aspect = Aspect.AspectFit,
-                        HeightRequest = 80,
-                        WidthRequest = 80,
-                        Margin = new Thickness(5)
-                    }
-                },
-                brandTitle
-            }
-        };
-        Flyout.Children.Add(brand);
-
-        Flyout.Children.Add(CreateDivider(1));
-
-        // Настройки и действия
-        ContinuousScanSwitch = new Switch { OnColor = Resource<Color>("Primary") };
-        ContinuousScanSwitch.Loaded += ContinuousScanSwitch_Loaded;
-        ContinuousScanSwitch.Toggled += ContinuousScanSwitch_Toggled;
-
-        AutoUpdateSwitch = new Switch { OnColor = Resource<Color>("Primary") };
-        AutoUpdateSwitch.Loaded += AutoUpdateSwitch_Loaded;
-        AutoUpdateSwitch.Toggled += AutoUpdateSwitch_Toggled;
-
-        AuthorizeBtn = CreateMenuButton("👤 Авторизация", AuthorizeBtn_Clicked);
-        AuthorizeBtn.BackgroundColor = Resource<Color>("Primary");
-        AuthorizeBtn.TextColor = Colors.White;
-
-        CheckUpdatesBtn = CreateMenuButton("🔄 Проверить обновления", CheckUpdatesBtn_Clicked);
-        CheckUpdatesBtn.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("Gray300"), Resource<Color>("Gray900"));
-        CheckUpdatesBtn.SetAppThemeColor(Button.TextColorProperty, Resource<Color>("Black"), Resource<Color>("White"));
-
-        ExportDraftsBtn = CreateMenuButton("📤 Выгрузить черновики", ExportDraftsBtn_Clicked);
-        ExportDraftsBtn.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("Gray300"), Resource<Color>("Gray900"));
-        ExportDraftsBtn.SetAppThemeColor(Button.TextColorProperty, Resource<Color>("Black"), Resource<Color>("White"));
-
-        var actions = new VerticalStackLayout
-        {
-            Padding = new Thickness(20),
-            Spacing = 15,
-            Children =
-            {
-                CreateSettingRow("Потоковое сканирование", ContinuousScanSwitch),
-                CreateSettingRow("Автообновление приложения", AutoUpdateSwitch),
-                AuthorizeBtn,
-                CheckUpdatesBtn,
-                ExportDraftsBtn
-            }
-        };
-        Grid.SetRow(actions, 2);
-        Flyout.Children.Add(actions);
-
-        Flyout.Children.Add(CreateDivider(3));
-
-        // Подвал меню с текущей датой
-        var footerTitle = new Label
-        {
-            Text = "МЕДИНФО",
-            FontAttributes = FontAttributes.Bold,
-            HorizontalOptions = LayoutOptions.Center
-        };
-        footerTitle.SetAppThemeColor(Label.TextColorProperty, Resource<Color>("Black"), Resource<Color>("White"));
-
-        var footerDate = new Label
-        {
-            HorizontalOptions = LayoutOptions.Center,
-            FontSize = 12
-        };
-        footerDate.SetBinding(Label.TextProperty, new Binding(".", source: DateTime.Now, stringFormat: "{0:dd MMMM yyyy}"));
-        footerDate.SetAppThemeColor(Label.TextColorProperty, Resource<Color>("Gray500"), Resource<Color>("Gray400"));
-
-        var footer = new VerticalStackLayout
-        {
-            Padding = new Thickness(20, 15, 20, 30),
-            Spacing = 5,
-            Children = { footerTitle, footerDate }
-        };
-        Grid.SetRow(footer, 4);
-        Flyout.Children.Add(footer);
-
-        root.Children.Add(Flyout);
-
-        Content = new ScrollView { Content = root };
+        NavigationPage.SetHasNavigationBar(this, false);
+        CheckAuth();
+        ActionLogger.LogAppStart();
     }
 
-    private static Border CreateTile(string icon, string title, Thickness margin, int row, int column, EventHandler<TappedEventArgs> tapped)
+    async void ShowFlyout(object sender, EventArgs e)
     {
-        var tile = new Border
+        if (!Overlay.IsVisible)
         {
-            HeightRequest = 250,
-            WidthRequest = 150,
-            Margin = margin,
-            Shadow = Resource<Shadow>("CommonShadow"),
-            StrokeShape = new Rectangle { RadiusX = 10, RadiusY = 10 },
-            Content = new VerticalStackLayout
+            Overlay.IsVisible = true;
+            await Flyout.TranslateTo(0, 0, 300, Easing.SinInOut);
+        }
+        else
+        {
+            await Flyout.TranslateTo(-400, 0, 400, Easing.SinInOut);
+            Overlay.IsVisible = false;
+        }
+    }
+
+    async void HideFlyout(object sender, EventArgs e)
+    {
+        await Flyout.TranslateTo(-400, 0, 400, Easing.SinInOut);
+        Overlay.IsVisible = false;
+    }
+
+    void OnMenuItemTap(object sender, TappedEventArgs e)
+    {
+        // Простой способ - по параметру команды получить текст пункта
+        string? menuItemName = e.Parameter as string;
+
+        switch (menuItemName)
+        {
+            case "Flights":
+                break;
+            case "Beach Activities":
+                break;
+            case "Mail":
+                break;
+            case "Photos":
+                break;
+            case "Awards":
+                break;
+        }
+
+        // Скрыть flyout
+        HideFlyout(sender, e);
+    }
+
+    void OnOverlayTap(object sender, TappedEventArgs e)
+    {
+        HideFlyout(sender, e);
+    }
+
+    private void ContinuousScanSwitch_Loaded(object sender, EventArgs e)
+    {
+        if (sender is Microsoft.Maui.Controls.Switch aSwitch)
+        {
+            // Временно отключаем ивент, чтобы не вызвать лишнего сохранения/логирования при загрузке страницы
+            _isContinuousScanInitialized = false;
+            // Получаем значение из настроек при загрузке
+            aSwitch.IsToggled = Preferences.Get("ContinuousScanEnabled", false);
+            _isContinuousScanInitialized = true;
+        }
+    }
+
+    private void ContinuousScanSwitch_Toggled(object sender, ToggledEventArgs e)
+    {
+        if (!_isContinuousScanInitialized)
+        {
+            return;
+        }
+
+        if (Preferences.Get("ContinuousScanEnabled", false) == e.Value)
+        {
+            return;
+        }
+
+        // Сохраняем значение в настройки
+        Preferences.Set("ContinuousScanEnabled", e.Value);
+        ActionLogger.LogContinuousScanToggled(e.Value, "Главное меню");
+    }
+
+    private void AutoUpdateSwitch_Loaded(object sender, EventArgs e)
+    {
+        if (sender is Microsoft.Maui.Controls.Switch aSwitch)
+        {
+            _isAutoUpdateInitialized = false;
+            aSwitch.IsToggled = Preferences.Get("AutoUpdateEnabled", true);
+            _isAutoUpdateInitialized = true;
+        }
+    }
+
+    private void AutoUpdateSwitch_Toggled(object sender, ToggledEventArgs e)
+    {
+        if (!_isAutoUpdateInitialized) return;
+        if (Preferences.Get("AutoUpdateEnabled", true) == e.Value) return;
+
+        Preferences.Set("AutoUpdateEnabled", e.Value);
+        ActionLogger.LogAutoUpdateToggled(e.Value);
+    }
+
+    private void OnCounterClicked(object? sender, EventArgs e)
+    {
+        count++;
+    }
+
+    private async Task<bool> CheckCameraPermission()
+    {
+        var status = await Permissions.CheckStatusAsync<Permissions.Camera>();
+
+        if (status != PermissionStatus.Granted)
+            status = await Permissions.RequestAsync<Permissions.Camera>();
+
+        return status == PermissionStatus.Granted;
+    }
+    private async void FrameTapped(object sender, TappedEventArgs e)
+    {
+        if (sender is Border border)
+        {
+            if (await CheckCameraPermission())
+                await Navigation.PushAsync(new ScanQRPage(911));
+        }
+
+    }
+    private async void InventoryTapped(object sender, TappedEventArgs e)
+    {
+        if (sender is Border border)
+        {
+            if (await CheckCameraPermission()) 
+                await Navigation.PushAsync(new ScanQRPage());
+        }
+    }
+    private async void StorageTapped(object sender, TappedEventArgs e)
+    {
+        if (sender is Border border)
+        {
+            if (await CheckCameraPermission())
+                await Navigation.PushAsync(new ScanQRPage(269));
+        }
+    }
+    private void IndicatorTapped(object sender, TappedEventArgs e)
+    {
+        if (sender is Border border)
+        {
+            Navigation.PushAsync(new IndicatorPageView());
+        }
+    }
+    private async void DocumentTapped(object sender, TappedEventArgs e)
+    {
+        if (sender is Border border)
+        {
+            if (await CheckCameraPermission())
+                await Navigation.PushAsync(new ScanQRPage(440));
+        }
+    }
+    private async void Button_Clicked(object sender, EventArgs e)
+    {
+        if (await CheckCameraPermission())
+            await Navigation.PushAsync(new ScanQRPage());
+    }
+    private async void AuthorizeBtn_Clicked(object sender, EventArgs e)
+    {
+        var popup = new AuthorizePopup();
+
+        // Показать popup и ждать результат
+        var result = await this.ShowPopupAsync(popup);
+
+        if (result is string apiToken && !string.IsNullOrEmpty(apiToken))
+        {
+            StaticAppData.SetApiToken(apiToken);
+            CheckAuth();
+        }
+        HideFlyout(null, null);
+    }
+
+    public void CheckAuth()
+    {
+        if (string.IsNullOrEmpty(StaticAppData.GetApiToken()))
+        {
+            IndicatorFrame.IsVisible = false;
+        }
+        else
+        {
+            IndicatorFrame.IsVisible = true;
+        }
+
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+
+        // Автопроверка обновлений
+        if (Preferences.Get("AutoUpdateEnabled", true))
+        {
+            _ = UpdateService.CheckForUpdatesAsync(showNoUpdatesMessage: false);
+        }
+
+        if (string.IsNullOrEmpty(StaticAppData.GetApiToken()) && Preferences.Get("isRemember", false) == true)
+        {
+            int login = Preferences.Get("Login", 0);
+            string password = await SecureStorage.Default.GetAsync("Password") ?? "";
+
+            if (login > 0 && !string.IsNullOrEmpty(password))
             {
-                Margin = new Thickness(-10),
-                Children =
+                var client = new BasisApiClient(false);
+                try
                 {
-                    new Image
+                    var result = await client.Login(login, password);
+                    if (result != null && result.status == "0")
                     {
-                        Source = ImageSource.FromFile(icon),
-                        WidthRequest = 100,
-                        HeightRequest = 180,
-                        Margin = new Thickness(-10)
-                    },
-                    new Label
+                        StaticAppData.SetApiToken(result.sessionId);
+                        ActionLogger.LogAuthSuccess(login.ToString(), result.sessionId, true, "Автоматический вход");
+                    }
+                    else
                     {
-                        Margin = new Thickness(0),
-                        Text = title,
-                        WidthRequest = 130,
-                        HeightRequest = 50,
-                        HorizontalTextAlignment = TextAlignment.Center,
-                        VerticalTextAlignment = TextAlignment.Center
+                        Preferences.Remove("Login");
+                        Preferences.Remove("Password");
+                        SecureStorage.Default.Remove("Password");
+                        Preferences.Remove("isRemember");
+                        ActionLogger.LogAuthFailed(login.ToString(), "Ошибка сохраненной сессии", "Автоматический вход");
                     }
                 }
+                catch (Exception ex)
+                {
+                    ActionLogger.LogAuthFailed(login.ToString(), ex.Message, "Автоматический вход");
+                }
+
+                CheckAuth();
             }
-        };
-        tile.SetAppTheme<Brush>(Border.StrokeProperty, new SolidColorBrush(Resource<Color>("Gray100")), new SolidColorBrush(Resource<Color>("Gray950")));
-        tile.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("White"), Resource<Color>("Gray950"));
-        Grid.SetRow(tile, row);
-        Grid.SetColumn(tile, column);
-
-        var tap = new TapGestureRecognizer();
-        tap.Tapped += tapped;
-        tile.GestureRecognizers.Add(tap);
-        return tile;
+        }
     }
 
-    private static BoxView CreateDivider(int row)
+    private async void CheckUpdatesBtn_Clicked(object sender, EventArgs e)
     {
-        var divider = new BoxView
-        {
-            HeightRequest = 1,
-            Margin = new Thickness(20, 0)
-        };
-        divider.SetAppThemeColor(BoxView.ColorProperty, Resource<Color>("Gray200"), Resource<Color>("Gray900"));
-        Grid.SetRow(divider, row);
-        return divider;
+        HideFlyout(null, null);
+        await UpdateService.CheckForUpdatesAsync(showNoUpdatesMessage: true);
     }
 
-    private static Border CreateSettingRow(string title, Switch toggle)
+    private async void ExportDraftsBtn_Clicked(object sender, EventArgs e)
     {
-        var label = new Label
-        {
-            Text = title,
-            VerticalOptions = LayoutOptions.Center,
-            FontAttributes = FontAttributes.Bold
-        };
-        Grid.SetColumn(label, 0);
-        label.SetAppThemeColor(Label.TextColorProperty, Resource<Color>("Black"), Resource<Color>("White"));
-        Grid.SetColumn(toggle, 1);
-
-        var settingRow = new Border
-        {
-            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(10) },
-            StrokeThickness = 0,
-            Padding = new Thickness(15, 10),
-            Margin = new Thickness(0, 0, 0, 10),
-            Content = new Grid
-            {
-                ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) },
-                Children = { label, toggle }
-            }
-        };
-        settingRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, Resource<Color>("Gray200"), Resource<Color>("Gray900"));
-        return settingRow;
+        HideFlyout(null, null);
+        await DraftExportService.ExportDraftsToServerAsync(this);
     }
 
-    private static Button CreateMenuButton(string text, EventHandler clicked)
+    protected override bool OnBackButtonPressed()
     {
-        var button = new Button
+        // Если меню открыто, закрываем его по нажатию системной кнопки "Назад"
+        if (Overlay != null && Overlay.IsVisible)
         {
-            Text = text,
-            HorizontalOptions = LayoutOptions.Fill,
-            FontAttributes = FontAttributes.Bold,
-            FontSize = 16,
-            CornerRadius = 10,
-            BorderWidth = 0,
-            HeightRequest = 50
-        };
-        button.Clicked += clicked;
-        return button;
+            HideFlyout(null, null);
+            return true; // Перехватываем стандартное поведение (выход)
+        }
+        return base.OnBackButtonPressed();
     }
 }
