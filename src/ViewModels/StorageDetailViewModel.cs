@@ -404,10 +404,9 @@ namespace galnotix.ViewModels
                 {
                     if (retry > 0) await Task.Delay(400);
 
-                    var httpResponse = await client.GoodsInSavePlace(item.savePlaceId);
-                    var data = httpResponse;
+                    var data = await client.GoodsInSavePlace(item.savePlaceId);
 
-                    var beforeCount = data?.items?.Length ?? 0;
+                    var loadedCount = data?.items?.Length ?? 0;
 
                     Application.Current.Dispatcher.Dispatch(() =>
                     {
@@ -418,9 +417,9 @@ namespace galnotix.ViewModels
                         StorageItems.Clear();
                         if (data != null && data.status == "0" && data.items != null)
                         {
-                            foreach (var _d in data.items)
+                            foreach (var goodsItem in data.items)
                             {
-                                StorageItems.Add(_d);
+                                StorageItems.Add(goodsItem);
                             }
                         }
                         return;
@@ -431,8 +430,8 @@ namespace galnotix.ViewModels
 
                     // Если количество изменилось в ожидаемую сторону — выходим
                     if (expectedDelta == 0 ||
-                        (expectedDelta > 0 && beforeCount > initialCount) ||
-                        (expectedDelta < 0 && beforeCount < initialCount))
+                        (expectedDelta > 0 && loadedCount > initialCount) ||
+                        (expectedDelta < 0 && loadedCount < initialCount))
                     {
                         break;
                     }

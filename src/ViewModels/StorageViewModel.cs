@@ -168,7 +168,7 @@ public class StorageViewModel : ViewModelBase
 
                     if (!string.IsNullOrEmpty(action))
                     {
-                        galnotix.ApiClient.ApiModels.CommonResponse rr;
+                        galnotix.ApiClient.ApiModels.CommonResponse response;
 
                         if (action == "Изменить")
                         {
@@ -179,13 +179,13 @@ public class StorageViewModel : ViewModelBase
                                 try
                                 {
                                     BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                                    rr = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
-                                    bool success = rr != null && rr.status == "0";
-                                    galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
+                                    response = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
+                                    bool success = response != null && response.status == "0";
+                                    galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (response != null ? "Статус " + response.status : "Нет ответа"));
 
                                     await Task.Delay(200);
                                     await ReloadDataAsync(isEntered: false);
-                                    DisplayAlertOnEdit(rr);
+                                    DisplayAlertOnEdit(response);
                                 }
                                 catch (Exception ex)
                                 {
@@ -203,13 +203,13 @@ public class StorageViewModel : ViewModelBase
                                 if (confirm)
                                 {
                                     BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                                    rr = await client.DeleteSavePlace(item.savePlaceId);
-                                    bool success = rr != null && rr.status == "0";
-                                    galnotix.Services.ActionLogger.LogStorageDeleted(_BranchId, item.savePlaceId, item.savePlaceName, item.savePlaceType.GetValueOrDefault(), success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
+                                    response = await client.DeleteSavePlace(item.savePlaceId);
+                                    bool success = response != null && response.status == "0";
+                                    galnotix.Services.ActionLogger.LogStorageDeleted(_BranchId, item.savePlaceId, item.savePlaceName, item.savePlaceType.GetValueOrDefault(), success, success ? null : (response != null ? "Статус " + response.status : "Нет ответа"));
 
                                     await Task.Delay(200);
                                     await ReloadDataAsync(-1);
-                                    DisplayAlertOnRemove(rr);
+                                    DisplayAlertOnRemove(response);
                                 }
                             }
                             catch (Exception ex)
@@ -309,16 +309,16 @@ public class StorageViewModel : ViewModelBase
 
         if (o != null)
         {
-            if (o is SavePlacesReponse.Item results)
+            if (o is SavePlacesReponse.Item place)
             {
                 try
                 {
-                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {results.savePlaceName}?", "Да", "Нет"))
+                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {place.savePlaceName}?", "Да", "Нет"))
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        CommonResponse res = await client.DeleteSavePlace(results.savePlaceId);
+                        CommonResponse res = await client.DeleteSavePlace(place.savePlaceId);
                         bool success = res != null && res.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
+                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(-1);
                         DisplayAlertOnRemove(res);
@@ -326,7 +326,7 @@ public class StorageViewModel : ViewModelBase
                 }
                 catch (Exception ex)
                 {
-                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), false, ex.Message);
+                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), false, ex.Message);
                     ViewModelBase.ShowNoInternetAlert();
                 }
             }
@@ -339,16 +339,16 @@ public class StorageViewModel : ViewModelBase
 
         if (o != null)
         {
-            if (o is SavePlacesReponse.Item results)
+            if (o is SavePlacesReponse.Item place)
             {
                 try
                 {
-                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {results.savePlaceName}?", "Да", "Нет"))
+                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {place.savePlaceName}?", "Да", "Нет"))
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        CommonResponse res = await client.DeleteSavePlace(results.savePlaceId);
+                        CommonResponse res = await client.DeleteSavePlace(place.savePlaceId);
                         bool success = res != null && res.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
+                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(-1);
                         DisplayAlertOnRemove(res);
@@ -356,7 +356,7 @@ public class StorageViewModel : ViewModelBase
                 }
                 catch (Exception ex)
                 {
-                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), false, ex.Message);
+                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), false, ex.Message);
                     ViewModelBase.ShowNoInternetAlert();
                 }
             }
@@ -369,16 +369,16 @@ public class StorageViewModel : ViewModelBase
 
         if (o != null)
         {
-            if (o is SavePlacesReponse.Item results)
+            if (o is SavePlacesReponse.Item place)
             {
                 try
                 {
-                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {results.savePlaceName}?", "Да", "Нет"))
+                    if (await Application.Current.MainPage.DisplayAlert("Удаление", $"Вы действительно хотите удалить {place.savePlaceName}?", "Да", "Нет"))
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        CommonResponse res = await client.DeleteSavePlace(results.savePlaceId);
+                        CommonResponse res = await client.DeleteSavePlace(place.savePlaceId);
                         bool success = res != null && res.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
+                        galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), success, success ? null : (res != null ? "Статус " + res.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(-1);
                         DisplayAlertOnRemove(res);
@@ -386,7 +386,7 @@ public class StorageViewModel : ViewModelBase
                 }
                 catch (Exception ex)
                 {
-                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, results.savePlaceId, results.savePlaceName, results.savePlaceType.GetValueOrDefault(), false, ex.Message);
+                    galnotix.Services.ActionLogger.LogStorageDeleted(this._BranchId, place.savePlaceId, place.savePlaceName, place.savePlaceType.GetValueOrDefault(), false, ex.Message);
                     ViewModelBase.ShowNoInternetAlert();
                 }
             }
@@ -410,12 +410,12 @@ public class StorageViewModel : ViewModelBase
                     if (result is AddStoragePopupResultModel res)
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        galnotix.ApiClient.ApiModels.CommonResponse rr = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
-                        bool success = rr != null && rr.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
+                        galnotix.ApiClient.ApiModels.CommonResponse response = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
+                        bool success = response != null && response.status == "0";
+                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (response != null ? "Статус " + response.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(isEntered: false);
-                        DisplayAlertOnEdit(rr);
+                        DisplayAlertOnEdit(response);
                     }
                 }
                 catch (Exception ex)
@@ -443,12 +443,12 @@ public class StorageViewModel : ViewModelBase
                     if (result is AddStoragePopupResultModel res)
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        galnotix.ApiClient.ApiModels.CommonResponse rr = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
-                        bool success = rr != null && rr.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
+                        galnotix.ApiClient.ApiModels.CommonResponse response = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
+                        bool success = response != null && response.status == "0";
+                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (response != null ? "Статус " + response.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(isEntered: false);
-                        DisplayAlertOnEdit(rr);
+                        DisplayAlertOnEdit(response);
                     }
                 }
                 catch (Exception ex)
@@ -476,12 +476,12 @@ public class StorageViewModel : ViewModelBase
                     if (result is AddStoragePopupResultModel res)
                     {
                         BasisApiClient client = new BasisApiClient(true, this._ApiToken);
-                        galnotix.ApiClient.ApiModels.CommonResponse rr = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
-                        bool success = rr != null && rr.status == "0";
-                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (rr != null ? "Статус " + rr.status : "Нет ответа"));
+                        galnotix.ApiClient.ApiModels.CommonResponse response = await client.EditSavePlace(item.savePlaceId, res.Title, res.SavePlaceType);
+                        bool success = response != null && response.status == "0";
+                        galnotix.Services.ActionLogger.LogStorageEdited(_BranchId, item.savePlaceId, item.savePlaceName, res.Title, res.SavePlaceType, success, success ? null : (response != null ? "Статус " + response.status : "Нет ответа"));
                         await Task.Delay(200);
                         await ReloadDataAsync(isEntered: false);
-                        DisplayAlertOnEdit(rr);
+                        DisplayAlertOnEdit(response);
                     }
                 }
                 catch (Exception ex)
@@ -567,21 +567,21 @@ public class StorageViewModel : ViewModelBase
 
     private async void DisplayAlertOnAdd(Page page, CommonResponse result)
     {
-        if (result != null && result != null && result.status == "0") await page.DisplayAlert("", "Место хранения успешно добавлено!", "OK");
+        if (result != null && result.status == "0") await page.DisplayAlert("", "Место хранения успешно добавлено!", "OK");
         else if (result != null) await page.DisplayAlert("Ошибка", "Ошибка добавления места хранения", "OK");
         else await page.DisplayAlert("Ошибка", "Отсутствует соединение с сервером, проверьте подключение и попробуйте ещё раз", "OK");
     }
 
     private async void DisplayAlertOnEdit(CommonResponse result)
     {
-        if (result != null && result != null && result.status == "0") await Application.Current.MainPage.DisplayAlert("", "Место хранения успешно отредактировано!", "OK");
+        if (result != null && result.status == "0") await Application.Current.MainPage.DisplayAlert("", "Место хранения успешно отредактировано!", "OK");
         else if (result != null) await Application.Current.MainPage.DisplayAlert("Ошибка", "Ошибка редактирования места хранения", "OK");
         else await Application.Current.MainPage.DisplayAlert("Ошибка", "Отсутствует соединение с сервером, проверьте подключение и попробуйте ещё раз", "OK");
     }
 
     private async void DisplayAlertOnRemove(CommonResponse result)
     {
-        if (result != null && result != null && result.status == "0") await Application.Current.MainPage.DisplayAlert("", "Место хранения успешно удалено!", "OK");
+        if (result != null && result.status == "0") await Application.Current.MainPage.DisplayAlert("", "Место хранения успешно удалено!", "OK");
         else if (result != null) await Application.Current.MainPage.DisplayAlert("Ошибка", "Ошибка удаления места хранения", "OK");
         else await Application.Current.MainPage.DisplayAlert("Ошибка", "Отсутствует соединение с сервером, проверьте подключение и попробуйте ещё раз", "OK");
     }

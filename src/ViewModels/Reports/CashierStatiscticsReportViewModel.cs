@@ -50,8 +50,7 @@ namespace galnotix.ViewModels.Reports
                     BranchesReportResponse getFilial = await client.ReportBranches();
                     if (getFilial != null && getFilial.status == "0" && getFilial.items != null)
                     {
-                        ObservableCollection<BranchesReportResponse.Item> branches = new ObservableCollection<BranchesReportResponse.Item>(getFilial.items);
-                        Branches = branches;
+                        Branches = new ObservableCollection<BranchesReportResponse.Item>(getFilial.items);
                         FilialNames = new ObservableCollection<string>(getFilial.items.Select(x => x.branchName).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList());
                         ActionLogger.LogIndicatorBranchesLoaded("Кассиры", getFilial.items.Length);
                     }

@@ -234,11 +234,11 @@ public class ChangesInInventoryReportViewModel : ReportPageViewModelBase
                                 var ItemList = new ObservableCollection<ReportLine>();
                                 foreach (var dummy in ChangesInInventoryItems!)
                                 {
-                                    var p = itemsToAdd.Where(x => x.FilialName == dummy.FilialName).ToList();
-                                    if (p.Any())
+                                    var matches = itemsToAdd.Where(x => x.FilialName == dummy.FilialName).ToList();
+                                    if (matches.Any())
                                     {
-                                        foreach (var ev in p)
-                                            ItemList.Add(ev);
+                                        foreach (var match in matches)
+                                            ItemList.Add(match);
                                     }
                                     else
                                     {

@@ -21,7 +21,7 @@ namespace galnotix.ViewModels.Reports
         ObservableCollection<string> _FilialNames;
         ObservableCollection<string> _SelectedFilialNames;
         ObservableCollection<string> _DaysForReport;
-        ObservableCollection<PreReportLine> _PreReports;
+        ObservableCollection<PreReportLine> _PreReportLines;
         string _DaysCount;
 
         ICommand _GetReportData;
@@ -86,8 +86,8 @@ namespace galnotix.ViewModels.Reports
 
         public ObservableCollection<PreReportLine> PreReportLines
         {
-            get => _PreReports;
-            set => Set(ref _PreReports, value);
+            get => _PreReportLines;
+            set => Set(ref _PreReportLines, value);
         }
 
         public string DaysCount

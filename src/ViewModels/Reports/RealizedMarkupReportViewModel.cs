@@ -132,9 +132,9 @@ namespace galnotix.ViewModels.Reports
                 SelectedFilialNames = new ObservableCollection<string>();
                 if (FilialNames != null)
                 {
-                    foreach (var Fn in FilialNames)
+                    foreach (var filialName in FilialNames)
                     {
-                        SelectedFilialNames.Add(Fn);
+                        SelectedFilialNames.Add(filialName);
                     }
                     ActionLogger.LogIndicatorBranchesSelected("Реализованная наценка", FilialNames.Count, FilialNames.ToList(), true);
                     MarkupItems = new ObservableCollection<ReportLine>(FilialNames.Select(item => new ReportLine(item, 0, 0, 0, 0, 0, 0, 0, 0, false)));

@@ -22,7 +22,7 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 
 	private DataTemplate LoadDataTemplate()
 	{
-		var dataTemplate =
+		return
 		   new DataTemplate(
 		   () =>
 		   {
@@ -305,7 +305,6 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 
 				return border;
                    });
-		return dataTemplate;
 	}
 
 	private static object LoadAutoOrderCellTemplate() => CreateCheckBoxCell("isUseAutoOrder");

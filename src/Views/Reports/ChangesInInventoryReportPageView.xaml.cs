@@ -20,7 +20,7 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 		var listConverter = new IsListNotNullOrEmptyConverter();
 
 		var selectionGridStyle = new Style(typeof(Grid));
-		selectionGridStyle.Setters.Add(CreateOrientationStates(
+		selectionGridStyle.Setters.Add(CreateOrientationSetter(
 			new[]
 			{
 				CreateSetter(Grid.RowDefinitionsProperty, new RowDefinitionCollection(new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star))),
@@ -33,24 +33,24 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 			}));
 
 		var dataGridStyle = new Style(typeof(Grid));
-		dataGridStyle.Setters.Add(CreateOrientationStates(
+		dataGridStyle.Setters.Add(CreateOrientationSetter(
 			new[] { CreateSetter(Grid.RowProperty, 1), CreateSetter(Grid.ColumnProperty, 0) },
 			new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 1) }));
 
 		var buttonStackStyle = new Style(typeof(VerticalStackLayout));
-		buttonStackStyle.Setters.Add(CreateOrientationStates(
+		buttonStackStyle.Setters.Add(CreateOrientationSetter(
 			new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 0) },
 			new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 0) }));
 
 		var portraitOnlyStyle = new Style(typeof(Grid));
 		portraitOnlyStyle.Setters.Add(CreateSetter(VisualElement.IsVisibleProperty, false));
-		portraitOnlyStyle.Setters.Add(CreateOrientationStates(
+		portraitOnlyStyle.Setters.Add(CreateOrientationSetter(
 			new[] { CreateSetter(VisualElement.IsVisibleProperty, true) },
 			new[] { CreateSetter(VisualElement.IsVisibleProperty, false) }));
 
 		var landscapeOnlyStyle = new Style(typeof(Grid));
 		landscapeOnlyStyle.Setters.Add(CreateSetter(VisualElement.IsVisibleProperty, false));
-		landscapeOnlyStyle.Setters.Add(CreateOrientationStates(
+		landscapeOnlyStyle.Setters.Add(CreateOrientationSetter(
 			new[] { CreateSetter(VisualElement.IsVisibleProperty, false) },
 			new[] { CreateSetter(VisualElement.IsVisibleProperty, true) }));
 
@@ -244,7 +244,7 @@ public partial class ChangesInInventoryReportPageView : ContentPage
 		return new Setter { Property = property, Value = value };
 	}
 
-	private static Setter CreateOrientationStates(Setter[] portraitSetters, Setter[] landscapeSetters)
+	private static Setter CreateOrientationSetter(Setter[] portraitSetters, Setter[] landscapeSetters)
 	{
 		var group = new VisualStateGroup();
 		group.States.Add(CreateOrientationState("Portrait", DisplayOrientation.Portrait, portraitSetters));

@@ -61,7 +61,6 @@ public partial class InventoryReportPageView : ContentPage
 		resources.Add("LandscapeOnlyStyle", landscapeOnlyStyle);
 
 		Title = "Товарные запасы";
-		Resources = resources;
 
 		var mainGrid = new Grid { Style = selectionGridStyle };
 		mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -192,13 +191,12 @@ public partial class InventoryReportPageView : ContentPage
 		dataArea.Children.Add(landscapeArea);
 		mainGrid.Children.Add(dataArea);
 
-		var pageScroller = new ScrollView
+		Content = new ScrollView
 		{
 			VerticalScrollBarVisibility = ScrollBarVisibility.Always,
 			VerticalOptions = LayoutOptions.FillAndExpand,
 			Content = mainGrid
 		};
-		Content = pageScroller;
 	}
 
 	private static object? FindAppResource(string key) => Application.Current?.Resources[key];

@@ -48,7 +48,7 @@ namespace galnotix.Views.Reports
             resources.Add("IsListNotNullOrEmptyConverter", listConverter);
 
             var selectionGridStyle = new Style(typeof(Grid));
-            selectionGridStyle.Setters.Add(CreateOrientationStates(
+            selectionGridStyle.Setters.Add(CreateOrientationSetter(
                 new[]
                 {
                     CreateSetter(Grid.RowDefinitionsProperty, new RowDefinitionCollection(new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star))),
@@ -62,27 +62,27 @@ namespace galnotix.Views.Reports
             resources.Add("SelectionGridStyle", selectionGridStyle);
 
             var dataGridStyle = new Style(typeof(Grid));
-            dataGridStyle.Setters.Add(CreateOrientationStates(
+            dataGridStyle.Setters.Add(CreateOrientationSetter(
                 new[] { CreateSetter(Grid.RowProperty, 1), CreateSetter(Grid.ColumnProperty, 0) },
                 new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 1) }));
             resources.Add("DataGridStyle", dataGridStyle);
 
             var buttonStackStyle = new Style(typeof(VerticalStackLayout));
-            buttonStackStyle.Setters.Add(CreateOrientationStates(
+            buttonStackStyle.Setters.Add(CreateOrientationSetter(
                 new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 0) },
                 new[] { CreateSetter(Grid.RowProperty, 0), CreateSetter(Grid.ColumnProperty, 0) }));
             resources.Add("ButtonStackStyle", buttonStackStyle);
 
             var portraitOnlyStyle = new Style(typeof(Grid));
             portraitOnlyStyle.Setters.Add(CreateSetter(VisualElement.IsVisibleProperty, false));
-            portraitOnlyStyle.Setters.Add(CreateOrientationStates(
+            portraitOnlyStyle.Setters.Add(CreateOrientationSetter(
                 new[] { CreateSetter(VisualElement.IsVisibleProperty, true) },
                 new[] { CreateSetter(VisualElement.IsVisibleProperty, false) }));
             resources.Add("PortraitOnlyStyle", portraitOnlyStyle);
 
             var landscapeOnlyStyle = new Style(typeof(Grid));
             landscapeOnlyStyle.Setters.Add(CreateSetter(VisualElement.IsVisibleProperty, false));
-            landscapeOnlyStyle.Setters.Add(CreateOrientationStates(
+            landscapeOnlyStyle.Setters.Add(CreateOrientationSetter(
                 new[] { CreateSetter(VisualElement.IsVisibleProperty, false) },
                 new[] { CreateSetter(VisualElement.IsVisibleProperty, true) }));
             resources.Add("LandscapeOnlyStyle", landscapeOnlyStyle);
@@ -264,7 +264,7 @@ namespace galnotix.Views.Reports
             return new Setter { Property = property, Value = value };
         }
 
-        private static Setter CreateOrientationStates(Setter[] portraitSetters, Setter[] landscapeSetters)
+        private static Setter CreateOrientationSetter(Setter[] portraitSetters, Setter[] landscapeSetters)
         {
             var group = new VisualStateGroup();
             group.States.Add(CreateOrientationState("Portrait", DisplayOrientation.Portrait, portraitSetters));
