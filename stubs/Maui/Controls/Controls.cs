@@ -7,7 +7,7 @@ using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls
 {
-    static class BP
+    static class BindableProperties
     {
         public static BindableProperty Create<TOwner, T>(string name, T defaultValue = default, BindingMode mode = BindingMode.OneWay, BindingPropertyChangedDelegate changed = null) =>
             BindableProperty.Create(name, typeof(T), typeof(TOwner), defaultValue, mode, propertyChanged: changed);
@@ -62,7 +62,7 @@ namespace Microsoft.Maui.Controls
 
     public class Span : Element
     {
-        public static readonly BindableProperty TextProperty = BP.Create<Span, string>(nameof(Text));
+        public static readonly BindableProperty TextProperty = BindableProperties.Create<Span, string>(nameof(Text));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get; set; }
         public FontAttributes FontAttributes { get; set; }
@@ -72,22 +72,22 @@ namespace Microsoft.Maui.Controls
     [ContentProperty(nameof(Text))]
     public class Label : View
     {
-        public static readonly BindableProperty TextProperty = BP.Create<Label, string>(nameof(Text));
-        public static readonly BindableProperty FormattedTextProperty = BP.Create<Label, FormattedString>(nameof(FormattedText), null, BindingMode.OneWay,
+        public static readonly BindableProperty TextProperty = BindableProperties.Create<Label, string>(nameof(Text));
+        public static readonly BindableProperty FormattedTextProperty = BindableProperties.Create<Label, FormattedString>(nameof(FormattedText), null, BindingMode.OneWay,
             (b, o, n) => { if (o is Element oe) ((Element)b).RemoveLogicalChild(oe); if (n is Element ne) ((Element)b).AddLogicalChild(ne); });
-        public static readonly BindableProperty TextColorProperty = BP.Create<Label, Color>(nameof(TextColor));
-        public static readonly BindableProperty FontSizeProperty = BP.Create<Label, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = BP.Create<Label, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = BP.Create<Label, string>(nameof(FontFamily));
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BP.Create<Label, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty VerticalTextAlignmentProperty = BP.Create<Label, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty LineBreakModeProperty = BP.Create<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
-        public static readonly BindableProperty MaxLinesProperty = BP.Create<Label, int>(nameof(MaxLines), -1);
-        public static readonly BindableProperty TextTransformProperty = BP.Create<Label, TextTransform>(nameof(TextTransform), TextTransform.Default);
-        public static readonly BindableProperty TextDecorationsProperty = BP.Create<Label, TextDecorations>(nameof(TextDecorations));
-        public static readonly BindableProperty PaddingProperty = BP.Create<Label, Thickness>(nameof(Padding));
-        public static readonly BindableProperty LineHeightProperty = BP.Create<Label, double>(nameof(LineHeight), -1d);
-        public static readonly BindableProperty CharacterSpacingProperty = BP.Create<Label, double>(nameof(CharacterSpacing));
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<Label, Color>(nameof(TextColor));
+        public static readonly BindableProperty FontSizeProperty = BindableProperties.Create<Label, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = BindableProperties.Create<Label, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty FontFamilyProperty = BindableProperties.Create<Label, string>(nameof(FontFamily));
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperties.Create<Label, TextAlignment>(nameof(HorizontalTextAlignment));
+        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperties.Create<Label, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
+        public static readonly BindableProperty LineBreakModeProperty = BindableProperties.Create<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
+        public static readonly BindableProperty MaxLinesProperty = BindableProperties.Create<Label, int>(nameof(MaxLines), -1);
+        public static readonly BindableProperty TextTransformProperty = BindableProperties.Create<Label, TextTransform>(nameof(TextTransform), TextTransform.Default);
+        public static readonly BindableProperty TextDecorationsProperty = BindableProperties.Create<Label, TextDecorations>(nameof(TextDecorations));
+        public static readonly BindableProperty PaddingProperty = BindableProperties.Create<Label, Thickness>(nameof(Padding));
+        public static readonly BindableProperty LineHeightProperty = BindableProperties.Create<Label, double>(nameof(LineHeight), -1d);
+        public static readonly BindableProperty CharacterSpacingProperty = BindableProperties.Create<Label, double>(nameof(CharacterSpacing));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -108,20 +108,20 @@ namespace Microsoft.Maui.Controls
 
     public class Button : View
     {
-        public static readonly BindableProperty TextProperty = BP.Create<Button, string>(nameof(Text));
-        public static readonly BindableProperty TextColorProperty = BP.Create<Button, Color>(nameof(TextColor));
-        public static readonly BindableProperty FontSizeProperty = BP.Create<Button, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = BP.Create<Button, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = BP.Create<Button, string>(nameof(FontFamily));
-        public static readonly BindableProperty CornerRadiusProperty = BP.Create<Button, int>(nameof(CornerRadius), -1);
-        public static readonly BindableProperty BorderWidthProperty = BP.Create<Button, double>(nameof(BorderWidth), -1d);
-        public static readonly BindableProperty BorderColorProperty = BP.Create<Button, Color>(nameof(BorderColor));
-        public static readonly BindableProperty PaddingProperty = BP.Create<Button, Thickness>(nameof(Padding));
-        public static readonly BindableProperty ImageSourceProperty = BP.Create<Button, ImageSource>(nameof(ImageSource));
-        public static readonly BindableProperty TextTransformProperty = BP.Create<Button, TextTransform>(nameof(TextTransform), TextTransform.Default);
-        public static readonly BindableProperty LineBreakModeProperty = BP.Create<Button, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.NoWrap);
-        public static readonly BindableProperty CommandProperty = BP.Create<Button, ICommand>(nameof(Command), null, BindingMode.OneWay, (b, o, n) => ((Button)b).OnCommandChanged((ICommand)o, (ICommand)n));
-        public static readonly BindableProperty CommandParameterProperty = BP.Create<Button, object>(nameof(CommandParameter));
+        public static readonly BindableProperty TextProperty = BindableProperties.Create<Button, string>(nameof(Text));
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<Button, Color>(nameof(TextColor));
+        public static readonly BindableProperty FontSizeProperty = BindableProperties.Create<Button, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = BindableProperties.Create<Button, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty FontFamilyProperty = BindableProperties.Create<Button, string>(nameof(FontFamily));
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperties.Create<Button, int>(nameof(CornerRadius), -1);
+        public static readonly BindableProperty BorderWidthProperty = BindableProperties.Create<Button, double>(nameof(BorderWidth), -1d);
+        public static readonly BindableProperty BorderColorProperty = BindableProperties.Create<Button, Color>(nameof(BorderColor));
+        public static readonly BindableProperty PaddingProperty = BindableProperties.Create<Button, Thickness>(nameof(Padding));
+        public static readonly BindableProperty ImageSourceProperty = BindableProperties.Create<Button, ImageSource>(nameof(ImageSource));
+        public static readonly BindableProperty TextTransformProperty = BindableProperties.Create<Button, TextTransform>(nameof(TextTransform), TextTransform.Default);
+        public static readonly BindableProperty LineBreakModeProperty = BindableProperties.Create<Button, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.NoWrap);
+        public static readonly BindableProperty CommandProperty = BindableProperties.Create<Button, ICommand>(nameof(Command), null, BindingMode.OneWay, (b, o, n) => ((Button)b).OnCommandChanged((ICommand)o, (ICommand)n));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperties.Create<Button, object>(nameof(CommandParameter));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
@@ -162,14 +162,14 @@ namespace Microsoft.Maui.Controls
 
     public class ImageButton : View
     {
-        public static readonly BindableProperty SourceProperty = BP.Create<ImageButton, ImageSource>(nameof(Source));
-        public static readonly BindableProperty AspectProperty = BP.Create<ImageButton, Aspect>(nameof(Aspect));
-        public static readonly BindableProperty CornerRadiusProperty = BP.Create<ImageButton, int>(nameof(CornerRadius));
-        public static readonly BindableProperty BorderWidthProperty = BP.Create<ImageButton, double>(nameof(BorderWidth));
-        public static readonly BindableProperty BorderColorProperty = BP.Create<ImageButton, Color>(nameof(BorderColor));
-        public static readonly BindableProperty PaddingProperty = BP.Create<ImageButton, Thickness>(nameof(Padding));
-        public static readonly BindableProperty CommandProperty = BP.Create<ImageButton, ICommand>(nameof(Command));
-        public static readonly BindableProperty CommandParameterProperty = BP.Create<ImageButton, object>(nameof(CommandParameter));
+        public static readonly BindableProperty SourceProperty = BindableProperties.Create<ImageButton, ImageSource>(nameof(Source));
+        public static readonly BindableProperty AspectProperty = BindableProperties.Create<ImageButton, Aspect>(nameof(Aspect));
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperties.Create<ImageButton, int>(nameof(CornerRadius));
+        public static readonly BindableProperty BorderWidthProperty = BindableProperties.Create<ImageButton, double>(nameof(BorderWidth));
+        public static readonly BindableProperty BorderColorProperty = BindableProperties.Create<ImageButton, Color>(nameof(BorderColor));
+        public static readonly BindableProperty PaddingProperty = BindableProperties.Create<ImageButton, Thickness>(nameof(Padding));
+        public static readonly BindableProperty CommandProperty = BindableProperties.Create<ImageButton, ICommand>(nameof(Command));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperties.Create<ImageButton, object>(nameof(CommandParameter));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
         public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
@@ -193,8 +193,8 @@ namespace Microsoft.Maui.Controls
 
     public class Image : View
     {
-        public static readonly BindableProperty SourceProperty = BP.Create<Image, ImageSource>(nameof(Source));
-        public static readonly BindableProperty AspectProperty = BP.Create<Image, Aspect>(nameof(Aspect));
+        public static readonly BindableProperty SourceProperty = BindableProperties.Create<Image, ImageSource>(nameof(Source));
+        public static readonly BindableProperty AspectProperty = BindableProperties.Create<Image, Aspect>(nameof(Aspect));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
         public bool IsLoading => false;
@@ -202,8 +202,8 @@ namespace Microsoft.Maui.Controls
 
     public class BoxView : View
     {
-        public static readonly BindableProperty ColorProperty = BP.Create<BoxView, Color>(nameof(Color));
-        public static readonly BindableProperty CornerRadiusProperty = BP.Create<BoxView, CornerRadius>(nameof(CornerRadius));
+        public static readonly BindableProperty ColorProperty = BindableProperties.Create<BoxView, Color>(nameof(Color));
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperties.Create<BoxView, CornerRadius>(nameof(CornerRadius));
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
         public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
@@ -212,19 +212,19 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
-        public static readonly BindableProperty PlaceholderProperty = BP.Create<InputView, string>(nameof(Placeholder));
-        public static readonly BindableProperty PlaceholderColorProperty = BP.Create<InputView, Color>(nameof(PlaceholderColor));
-        public static readonly BindableProperty TextColorProperty = BP.Create<InputView, Color>(nameof(TextColor));
-        public static readonly BindableProperty FontSizeProperty = BP.Create<InputView, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = BP.Create<InputView, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = BP.Create<InputView, string>(nameof(FontFamily));
-        public static readonly BindableProperty KeyboardProperty = BP.Create<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
-        public static readonly BindableProperty MaxLengthProperty = BP.Create<InputView, int>(nameof(MaxLength), int.MaxValue);
-        public static readonly BindableProperty IsReadOnlyProperty = BP.Create<InputView, bool>(nameof(IsReadOnly));
-        public static readonly BindableProperty IsSpellCheckEnabledProperty = BP.Create<InputView, bool>(nameof(IsSpellCheckEnabled), true);
-        public static readonly BindableProperty IsTextPredictionEnabledProperty = BP.Create<InputView, bool>(nameof(IsTextPredictionEnabled), true);
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BP.Create<InputView, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty VerticalTextAlignmentProperty = BP.Create<InputView, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
+        public static readonly BindableProperty PlaceholderProperty = BindableProperties.Create<InputView, string>(nameof(Placeholder));
+        public static readonly BindableProperty PlaceholderColorProperty = BindableProperties.Create<InputView, Color>(nameof(PlaceholderColor));
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<InputView, Color>(nameof(TextColor));
+        public static readonly BindableProperty FontSizeProperty = BindableProperties.Create<InputView, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = BindableProperties.Create<InputView, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty FontFamilyProperty = BindableProperties.Create<InputView, string>(nameof(FontFamily));
+        public static readonly BindableProperty KeyboardProperty = BindableProperties.Create<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
+        public static readonly BindableProperty MaxLengthProperty = BindableProperties.Create<InputView, int>(nameof(MaxLength), int.MaxValue);
+        public static readonly BindableProperty IsReadOnlyProperty = BindableProperties.Create<InputView, bool>(nameof(IsReadOnly));
+        public static readonly BindableProperty IsSpellCheckEnabledProperty = BindableProperties.Create<InputView, bool>(nameof(IsSpellCheckEnabled), true);
+        public static readonly BindableProperty IsTextPredictionEnabledProperty = BindableProperties.Create<InputView, bool>(nameof(IsTextPredictionEnabled), true);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperties.Create<InputView, TextAlignment>(nameof(HorizontalTextAlignment));
+        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperties.Create<InputView, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
         public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
@@ -244,11 +244,11 @@ namespace Microsoft.Maui.Controls
 
     public class Entry : InputView
     {
-        public static readonly BindableProperty IsPasswordProperty = BP.Create<Entry, bool>(nameof(IsPassword));
-        public static readonly BindableProperty ReturnTypeProperty = BP.Create<Entry, ReturnType>(nameof(ReturnType));
-        public static readonly BindableProperty ReturnCommandProperty = BP.Create<Entry, ICommand>(nameof(ReturnCommand));
-        public static readonly BindableProperty ReturnCommandParameterProperty = BP.Create<Entry, object>(nameof(ReturnCommandParameter));
-        public static readonly BindableProperty ClearButtonVisibilityProperty = BP.Create<Entry, ClearButtonVisibility>(nameof(ClearButtonVisibility));
+        public static readonly BindableProperty IsPasswordProperty = BindableProperties.Create<Entry, bool>(nameof(IsPassword));
+        public static readonly BindableProperty ReturnTypeProperty = BindableProperties.Create<Entry, ReturnType>(nameof(ReturnType));
+        public static readonly BindableProperty ReturnCommandProperty = BindableProperties.Create<Entry, ICommand>(nameof(ReturnCommand));
+        public static readonly BindableProperty ReturnCommandParameterProperty = BindableProperties.Create<Entry, object>(nameof(ReturnCommandParameter));
+        public static readonly BindableProperty ClearButtonVisibilityProperty = BindableProperties.Create<Entry, ClearButtonVisibility>(nameof(ClearButtonVisibility));
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public ReturnType ReturnType { get => (ReturnType)GetValue(ReturnTypeProperty); set => SetValue(ReturnTypeProperty, value); }
         public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
@@ -266,7 +266,7 @@ namespace Microsoft.Maui.Controls
 
     public class Editor : InputView
     {
-        public static readonly BindableProperty AutoSizeProperty = BP.Create<Editor, EditorAutoSizeOption>(nameof(AutoSize));
+        public static readonly BindableProperty AutoSizeProperty = BindableProperties.Create<Editor, EditorAutoSizeOption>(nameof(AutoSize));
         public EditorAutoSizeOption AutoSize { get => (EditorAutoSizeOption)GetValue(AutoSizeProperty); set => SetValue(AutoSizeProperty, value); }
         public event EventHandler Completed;
         public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
@@ -276,8 +276,8 @@ namespace Microsoft.Maui.Controls
 
     public class SearchBar : InputView
     {
-        public static readonly BindableProperty SearchCommandProperty = BP.Create<SearchBar, ICommand>(nameof(SearchCommand));
-        public static readonly BindableProperty SearchCommandParameterProperty = BP.Create<SearchBar, object>(nameof(SearchCommandParameter));
+        public static readonly BindableProperty SearchCommandProperty = BindableProperties.Create<SearchBar, ICommand>(nameof(SearchCommand));
+        public static readonly BindableProperty SearchCommandParameterProperty = BindableProperties.Create<SearchBar, object>(nameof(SearchCommandParameter));
         public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
         public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
         public event EventHandler SearchButtonPressed;
@@ -292,8 +292,8 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BP.Create<Switch, Color>(nameof(OnColor));
-        public static readonly BindableProperty ThumbColorProperty = BP.Create<Switch, Color>(nameof(ThumbColor));
+        public static readonly BindableProperty OnColorProperty = BindableProperties.Create<Switch, Color>(nameof(OnColor));
+        public static readonly BindableProperty ThumbColorProperty = BindableProperties.Create<Switch, Color>(nameof(ThumbColor));
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
         public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
         public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
@@ -304,7 +304,7 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((CheckBox)b).CheckedChanged?.Invoke(b, new CheckedChangedEventArgs((bool)n)));
-        public static readonly BindableProperty ColorProperty = BP.Create<CheckBox, Color>(nameof(Color));
+        public static readonly BindableProperty ColorProperty = BindableProperties.Create<CheckBox, Color>(nameof(Color));
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
@@ -314,10 +314,10 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(RadioButton), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((RadioButton)b).OnIsCheckedChanged((bool)n));
-        public static readonly BindableProperty ContentProperty = BP.Create<RadioButton, object>(nameof(Content));
-        public static readonly BindableProperty ValueProperty = BP.Create<RadioButton, object>(nameof(Value));
-        public static readonly BindableProperty GroupNameProperty = BP.Create<RadioButton, string>(nameof(GroupName));
-        public static readonly BindableProperty TextColorProperty = BP.Create<RadioButton, Color>(nameof(TextColor));
+        public static readonly BindableProperty ContentProperty = BindableProperties.Create<RadioButton, object>(nameof(Content));
+        public static readonly BindableProperty ValueProperty = BindableProperties.Create<RadioButton, object>(nameof(Value));
+        public static readonly BindableProperty GroupNameProperty = BindableProperties.Create<RadioButton, string>(nameof(GroupName));
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<RadioButton, Color>(nameof(TextColor));
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public object Value { get => GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
@@ -336,8 +336,8 @@ namespace Microsoft.Maui.Controls
 
     public class ActivityIndicator : View
     {
-        public static readonly BindableProperty IsRunningProperty = BP.Create<ActivityIndicator, bool>(nameof(IsRunning));
-        public static readonly BindableProperty ColorProperty = BP.Create<ActivityIndicator, Color>(nameof(Color));
+        public static readonly BindableProperty IsRunningProperty = BindableProperties.Create<ActivityIndicator, bool>(nameof(IsRunning));
+        public static readonly BindableProperty ColorProperty = BindableProperties.Create<ActivityIndicator, Color>(nameof(Color));
         public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
@@ -346,7 +346,7 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(ProgressBar), 0d,
             coerceValue: (b, v) => Math.Clamp((double)v, 0, 1));
-        public static readonly BindableProperty ProgressColorProperty = BP.Create<ProgressBar, Color>(nameof(ProgressColor));
+        public static readonly BindableProperty ProgressColorProperty = BindableProperties.Create<ProgressBar, Color>(nameof(ProgressColor));
         public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
         public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
         public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
@@ -357,9 +357,9 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(Stepper), 0d, BindingMode.TwoWay,
             coerceValue: (b, v) => Math.Clamp((double)v, ((Stepper)b).Minimum, ((Stepper)b).Maximum),
             propertyChanged: (b, o, n) => ((Stepper)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
-        public static readonly BindableProperty MinimumProperty = BP.Create<Stepper, double>(nameof(Minimum), 0d);
-        public static readonly BindableProperty MaximumProperty = BP.Create<Stepper, double>(nameof(Maximum), 100d);
-        public static readonly BindableProperty IncrementProperty = BP.Create<Stepper, double>(nameof(Increment), 1d);
+        public static readonly BindableProperty MinimumProperty = BindableProperties.Create<Stepper, double>(nameof(Minimum), 0d);
+        public static readonly BindableProperty MaximumProperty = BindableProperties.Create<Stepper, double>(nameof(Maximum), 100d);
+        public static readonly BindableProperty IncrementProperty = BindableProperties.Create<Stepper, double>(nameof(Increment), 1d);
         public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
         public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
@@ -372,10 +372,10 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
             defaultValueCreator: b => DateTime.Today);
-        public static readonly BindableProperty MinimumDateProperty = BP.Create<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
-        public static readonly BindableProperty MaximumDateProperty = BP.Create<DatePicker, DateTime>(nameof(MaximumDate), new DateTime(2100, 12, 31));
-        public static readonly BindableProperty FormatProperty = BP.Create<DatePicker, string>(nameof(Format), "d");
-        public static readonly BindableProperty TextColorProperty = BP.Create<DatePicker, Color>(nameof(TextColor));
+        public static readonly BindableProperty MinimumDateProperty = BindableProperties.Create<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
+        public static readonly BindableProperty MaximumDateProperty = BindableProperties.Create<DatePicker, DateTime>(nameof(MaximumDate), new DateTime(2100, 12, 31));
+        public static readonly BindableProperty FormatProperty = BindableProperties.Create<DatePicker, string>(nameof(Format), "d");
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<DatePicker, Color>(nameof(TextColor));
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
         public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
@@ -387,11 +387,11 @@ namespace Microsoft.Maui.Controls
     public class Picker : View
     {
         bool _syncing;
-        public static readonly BindableProperty TitleProperty = BP.Create<Picker, string>(nameof(Title));
-        public static readonly BindableProperty TitleColorProperty = BP.Create<Picker, Color>(nameof(TitleColor));
-        public static readonly BindableProperty TextColorProperty = BP.Create<Picker, Color>(nameof(TextColor));
-        public static readonly BindableProperty FontSizeProperty = BP.Create<Picker, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty ItemsSourceProperty = BP.Create<Picker, IList>(nameof(ItemsSource), null, BindingMode.OneWay, (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
+        public static readonly BindableProperty TitleProperty = BindableProperties.Create<Picker, string>(nameof(Title));
+        public static readonly BindableProperty TitleColorProperty = BindableProperties.Create<Picker, Color>(nameof(TitleColor));
+        public static readonly BindableProperty TextColorProperty = BindableProperties.Create<Picker, Color>(nameof(TextColor));
+        public static readonly BindableProperty FontSizeProperty = BindableProperties.Create<Picker, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperties.Create<Picker, IList>(nameof(ItemsSource), null, BindingMode.OneWay, (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedIndexChanged());
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay,
@@ -480,9 +480,9 @@ namespace Microsoft.Maui.Controls
 
     public class TapGestureRecognizer : Element, IGestureRecognizer
     {
-        public static readonly BindableProperty CommandProperty = BP.Create<TapGestureRecognizer, ICommand>(nameof(Command));
-        public static readonly BindableProperty CommandParameterProperty = BP.Create<TapGestureRecognizer, object>(nameof(CommandParameter));
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BP.Create<TapGestureRecognizer, int>(nameof(NumberOfTapsRequired), 1);
+        public static readonly BindableProperty CommandProperty = BindableProperties.Create<TapGestureRecognizer, ICommand>(nameof(Command));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperties.Create<TapGestureRecognizer, object>(nameof(CommandParameter));
+        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperties.Create<TapGestureRecognizer, int>(nameof(NumberOfTapsRequired), 1);
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }

@@ -86,14 +86,6 @@ namespace Microsoft.Maui.ApplicationModel
         public static void ShowSettingsUI() { }
     }
 
-    public class ReadOnlyFile
-    {
-        public ReadOnlyFile(string fullPath) => FullPath = fullPath;
-        public ReadOnlyFile(string fullPath, string contentType) { FullPath = fullPath; ContentType = contentType; }
-        public string FullPath { get; }
-        public string ContentType { get; }
-    }
-
     public class OpenFileRequest
     {
         public OpenFileRequest() { }
@@ -125,6 +117,14 @@ namespace Microsoft.Maui.ApplicationModel
 
 namespace Microsoft.Maui.Storage
 {
+    public class ReadOnlyFile
+    {
+        public ReadOnlyFile(string fullPath) => FullPath = fullPath;
+        public ReadOnlyFile(string fullPath, string contentType) { FullPath = fullPath; ContentType = contentType; }
+        public string FullPath { get; }
+        public string ContentType { get; }
+    }
+
     internal sealed class JsonStore
     {
         readonly string _file;

@@ -480,8 +480,8 @@ sealed class XamlLoader
                 }
                 return binding;
             case "StaticResource":
-                var key1 = (string)Arg("Key");
-                return Lookup(key1, out var found1) ? found1 : throw Error($"StaticResource {key1} not found", e);
+                var resourceKey = (string)Arg("Key");
+                return Lookup(resourceKey, out var found) ? found : throw Error($"StaticResource {resourceKey} not found", e);
             case "DynamicResource":
                 return new DynamicResource((string)Arg("Key"));
             case "AppThemeBinding":

@@ -10,7 +10,7 @@ namespace UraniumUI.Material.Resources
 
 namespace UraniumUI.Icons.MaterialSymbols
 {
-    public static class MaterialSymbols
+    public static class MaterialSharp
     {
         public const string Inventory_2 = "\ue1a1";
     }
