@@ -1,4 +1,4 @@
-// Stand-in for the pharmacy backend (see README): the 24 endpoints of shared/notes/api.md and the update manifest, computed from data.json.
+// Stand-in for the pharmacy backend (see README): the 24 endpoints the app's ApiClient calls and the update manifest, computed from data.json.
 using System.Globalization;
 using System.Text;
 using System.Text.Encodings.Web;

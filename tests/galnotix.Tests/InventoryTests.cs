@@ -166,7 +166,7 @@ public class InventoryTests
     }
 
     [Fact]
-    public void QuantityRulesOfTheFirstCommit()
+    public void QuantityRulesOfPluralsSummaryAndAmountDisplay()
     {
         foreach (var (n, text) in new[] { (1, "1 упаковка"), (2, "2 упаковки"), (5, "5 упаковок"), (11, "11 упаковок"), (21, "21 упаковка") })
             Assert.Equal(text, InventoryQuantityHelper.FormatPlural(n, "упаковка", "упаковки", "упаковок"));
