@@ -22,13 +22,13 @@ public partial class AuthorizePopup : Popup
 			Services.ActionLogger.LogAuthAttempt(login.ToString(), remember.IsChecked);
 
 			ApiClient.BasisApiClient apiClient = new ApiClient.BasisApiClient(false, "");
-			LoginResponse? respons = await apiClient.Login(login, PassText.Text);
+			LoginResponse? response = await apiClient.Login(login, PassText.Text);
 
-			if (respons != null)
+			if (response != null)
 			{
-				if (respons.status == "0")
+				if (response.status == "0")
 				{
-					StaticAppData.SetApiToken(respons.sessionId);
+					StaticAppData.SetApiToken(response.sessionId);
 
 					Services.ActionLogger.LogAuthSuccess(login.ToString(), "***", remember.IsChecked, "Ручной ввод");
 
@@ -53,7 +53,7 @@ public partial class AuthorizePopup : Popup
 						SecureStorage.Default.Remove("Password");
 						Preferences.Remove("isRemember");
 					}
-					await CloseAsync(respons.sessionId);
+					await CloseAsync(response.sessionId);
 				}
 				else
 				{

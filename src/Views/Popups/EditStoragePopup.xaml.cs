@@ -89,7 +89,7 @@ public partial class EditStoragePopup : Popup
 
     }
 
-    private void parentItemsDropdown_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void typeDropdown_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
 
     }
